@@ -169,7 +169,8 @@ public abstract class Boss : Enemy
         health -= amount;
 
         if (amount > 0) {
-            BossManager.Instance.setEnemyHealth(health);
+            if (FinalbossManager.FinInstance != null && FinalbossManager.FinInstance.boss2 == gameObject) FinalbossManager.FinInstance.setEnemyHealth2(health);
+            else BossManager.Instance.setEnemyHealth(health);
             if (byPlayer) {
                 nextPathUpdate = Time.time + 1 / pathUpdateSpeed;
                 path = Pathfinding.Instance.findVectorPath(transform.position, playerPos);

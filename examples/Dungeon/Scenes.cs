@@ -62,10 +62,10 @@ public static class Scenes
         LevelInfo levelInfo = (tutorial ? (LevelInfo)make("LevelInfo", null, true, "LevelInfo").AddComponent<TutorialManager>()
             : make("LevelInfo", null, true, "LevelInfo").AddComponent<LevelInfo>());
         levelInfo.floorTile = Art.Tile("floor", false);
-        levelInfo.wallTile = Art.Tile("wall", true);
-        levelInfo.minimapTile = Art.Tile("minimap", false);
-        levelInfo.exitMinimapTile = Art.Tile("exitMinimap", false);
-        levelInfo.exitTile = Art.Tile("exit", false);
+        levelInfo.wallTile = Art.Tile("wall_0", true);
+        levelInfo.minimapTile = Art.Tile("minimap_0", false);
+        levelInfo.exitMinimapTile = Art.Tile("minimap_exit", false);
+        levelInfo.exitTile = Art.Tile("exit_stairs", false);
         levelInfo.font = new Font();
         levelInfo.spawnEffectPrefab = Art.Effect("Spawn Effect");
         levelInfo.dodgeEffectPrefab = textEffect("Dodge Text", "Dodge!");
@@ -178,10 +178,10 @@ public static class Scenes
         hero.AddComponent<SpriteRenderer>().sprite = Art.Sprite();
         hero.AddComponent<Animator>();
         if (tutorial) hero.AddComponent<TutorialController>(); else hero.AddComponent<PlayerController>();
+        Abilities abilities = tutorial ? hero.AddComponent<TutorialAbilities>() : hero.AddComponent<Abilities>();
         Shooting shooting = hero.AddComponent<Shooting>();
         shooting.maxAmmo = 12;
         Host.Set(shooting, "blasterEffectPrefab", blasterEffect);
-        Abilities abilities = tutorial ? hero.AddComponent<TutorialAbilities>() : hero.AddComponent<Abilities>();
         abilities.forceStrength = 500;
         foreach (string effect in new[] { "blinkEffectPrefab", "echoEffectPrefab", "reEchoEffectPrefab", "reverseBlinkEffectPrefab", "shockwavePrefab" })
             Host.Set(abilities, effect, Art.Effect(effect));

@@ -5,6 +5,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.ExceptionServices;
 
 namespace UnityEngine
 {
@@ -55,6 +56,7 @@ namespace UnityEngine
 
         internal static void reset()
         {
+            foreach (var g in all) { g.destroyed = true; foreach (var c in g.components) c.destroyed = true; }
             all.Clear(); kept.Clear(); scenes.Clear(); coroutines.Clear(); invokes.Clear(); destroyQueue.Clear();
             activeScene = ""; pendingScene = null; fixedAccumulator = 0; building = false;
             Time.reset(); Input.reset(); Physics2D.reset(); GUI.drawn.Clear();
@@ -83,7 +85,7 @@ namespace UnityEngine
             var m = method(mb.GetType(), name);
             if (m == null || mb.destroyed) return;
             try { m.Invoke(mb, m.GetParameters().Length == 1 ? new[] { arg } : null); }
-            catch (TargetInvocationException e) { Debug.LogException(e.InnerException); if (rethrow) throw e.InnerException; }
+            catch (TargetInvocationException e) { Debug.LogException(e.InnerException); if (rethrow) ExceptionDispatchInfo.Capture(e.InnerException).Throw(); }
         }
         // exceptions in scripts are logged, as Unity does, and also thrown so that tests see them
         internal static bool rethrow = true;

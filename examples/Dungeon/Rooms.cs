@@ -13,13 +13,14 @@ using UnityEngine.Tilemaps;
 public static class Rooms
 {
     static Tile floor, wall, minimap;
+    static GameObject explBarrel;
 
     public static void fill(RoomTemplates templates, LevelInfo levelInfo)
     {
         floor = levelInfo.floorTile;
         wall = levelInfo.wallTile;
         minimap = levelInfo.minimapTile;
-        templates.corridors = new List<GameObject>(); // serialized lists are never null in Unity
+        explBarrel = Combat.explBarrelPrefab();
 
         templates.starting = new[] {
             room("Start 12x12 LRUD", 12, 12, null, false, ("RIGHT", 4), ("LEFT", 5), ("UP", 4), ("DOWN", 6)),
@@ -93,7 +94,7 @@ public static class Rooms
 
         var battleGround = child(go, "BattleGround", Vector3.zero);
         battleGround.transform.localScale = new Vector3(w - 2, h - 2, 1);
-        battleGround.AddComponent<BattleGround>();
+        battleGround.AddComponent<BattleGround>().explBarrelPrefab = explBarrel;
         var area = battleGround.AddComponent<BoxCollider2D>();
         area.isTrigger = true;
         area.size = new Vector2(1, 1);
@@ -107,7 +108,9 @@ public static class Rooms
             Vector3 outward = direction(opening);
             var d = child(go, "Door", new Vector3(cell.x + 0.5f, cell.y + 0.5f, 0) + outward * 0.375f);
             d.AddComponent<SpriteRenderer>().sprite = Art.Sprite();
-            d.AddComponent<BoxCollider2D>().size = outward.y == 0 ? new Vector2(0.25f, 1) : new Vector2(1, 0.25f);
+            var doorCollider = d.AddComponent<BoxCollider2D>();
+            doorCollider.size = outward.y == 0 ? new Vector2(0.25f, 1) : new Vector2(1, 0.25f);
+            doorCollider.enabled = false; // open until a battle starts
             d.AddComponent<Door>();
         }
 

@@ -75,7 +75,7 @@ public static class Scenes
         levelInfo.barrelSpawnFactor = 0.2f;
         levelInfo.explBarrelSpawnFactor = 0.1f;
         levelInfo.lightBarrelSpawnFactor = 0.1f;
-        levelInfo.enemySpawnFactor = 0.3f;
+        levelInfo.enemySpawnFactor = 0.8f;
         levelInfo.enemySpread = 0.3f;
         levelInfo.enemyFireRate = 1f;
         levelInfo.bulletSpeed = 12f;

@@ -231,11 +231,16 @@ namespace UnityEngine
         {
             check();
             bool was = go.activeInHierarchy;
-            Vector3 pos = position; Quaternion rot = rotation;
+            Vector3 pos = position, scale = lossyScale; Quaternion rot = rotation;
             parentT?.children.Remove(this);
             parentT = p;
             p?.children.Add(this);
-            if (worldPositionStays) { position = pos; rotation = rot; }
+            if (worldPositionStays)
+            {
+                Vector3 ps = p == null ? Vector3.one : p.lossyScale;
+                position = pos; rotation = rot;
+                localScl = new Vector3(ps.x == 0 ? 0 : scale.x / ps.x, ps.y == 0 ? 0 : scale.y / ps.y, ps.z == 0 ? 0 : scale.z / ps.z);
+            }
             bool now = go.activeInHierarchy;
             if (was && !now) Engine.deactivating(go, true);
             else if (!was && now) Engine.activated(go);

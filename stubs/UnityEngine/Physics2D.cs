@@ -165,18 +165,18 @@ namespace UnityEngine
         {
             var all = colliders();
             var solidStatic = all.Where(c => !c.isTrigger && c.attachedRigidbody == null).ToList();
+            var now = new HashSet<(Collider2D, Collider2D)>();
             foreach (var rb in Engine.sceneObjects().Where(g => g.activeInHierarchy).Select(g => g.GetComponent<Rigidbody2D>()).Where(r => r != null).ToList())
             {
                 if (rb.moveTarget.HasValue) { rb.position = rb.moveTarget.Value; rb.moveTarget = null; continue; }
                 if (rb.bodyType == RigidbodyType2D.Static || rb.vel == Vector2.zero) continue;
                 var own = all.Where(c => !c.isTrigger && c.attachedRigidbody == rb).ToList();
                 Vector2 step = rb.vel * dt;
-                tryMove(rb, new Vector2(step.x, 0), own, solidStatic);
-                tryMove(rb, new Vector2(0, step.y), own, solidStatic);
+                tryMove(rb, new Vector2(step.x, 0), own, solidStatic, now);
+                tryMove(rb, new Vector2(0, step.y), own, solidStatic, now);
                 if (rb.drag > 0) rb.vel *= 1f / (1f + rb.drag * dt);
             }
 
-            var now = new HashSet<(Collider2D, Collider2D)>();
             var dynamic = all.Where(c => c.attachedRigidbody != null).ToList();
             foreach (var a in dynamic)
                 foreach (var b in all)
@@ -190,13 +190,17 @@ namespace UnityEngine
             touching = now;
         }
 
-        static void tryMove(Rigidbody2D rb, Vector2 delta, List<Collider2D> own, List<Collider2D> solid)
+        // a move into a solid collider is taken back; the two touch, as far as messages go
+        static void tryMove(Rigidbody2D rb, Vector2 delta, List<Collider2D> own, List<Collider2D> solid, HashSet<(Collider2D, Collider2D)> touched)
         {
             if (delta == Vector2.zero) return;
             var t = rb.go.tr;
             var before = t.position;
             t.position = before + (Vector3)delta;
-            if (own.Any(c => solid.Any(s => s.go != c.go && overlap(c, s)))) t.position = before;
+            var hits = own.SelectMany(c => solid.Where(s => s.go != c.go && overlap(c, s)).Select(s => (c, s))).ToList();
+            if (hits.Count == 0) return;
+            t.position = before;
+            foreach (var hit in hits) touched.Add(hit);
         }
 
         static void contact(Collider2D a, Collider2D b, bool enter)

@@ -45,7 +45,8 @@ namespace UnityEngine
             GameObject go = target is Component c ? c.go : target as GameObject;
             if (go != null) Engine.kept.Add(go.root);
         }
-        public static T FindObjectOfType<T>() where T : Object => Engine.sceneObjects().SelectMany(g => g.components).OfType<T>().FirstOrDefault(c => !(c is Component k) || k.go.activeInHierarchy);
+        public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
+        public static T[] FindObjectsOfType<T>() where T : Object => Engine.sceneObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.components).OfType<T>().ToArray();
     }
 
     public class Component : Object

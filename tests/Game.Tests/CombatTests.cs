@@ -1,0 +1,185 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.Tilemaps;
+using Xunit;
+
+public class CombatTests
+{
+    static GameObject[] prefabs => LevelInfo.Instance.getEnemyPrefabs();
+    static int health(Component enemy) => Play.field<int>(enemy, "health");
+    static string state(Component enemy) => Play.field<string>(enemy, "state");
+    static bool unlocked(SkillTree.Skill skill) { PlayerStats.Instance.unlockedSkills.Add(skill); return true; }
+
+    // a player bullet flying right from x, or an enemy bullet flying left
+    static Bomb fire(string pool, Vector2 from, float dir = -90) =>
+        BulletPool.Instance.spawnFromPool(pool, from, 10, Quaternion.Euler(0, 0, dir)).GetComponent<Bomb>();
+
+    [Fact]
+    public void theHeroShootsOneShotAClickAndReloads()
+    {
+        Play.floor();
+        Play.line("Mouse0 @3,0");
+        Assert.Equal("11/..", Play.text("Ammo"));
+        Assert.Single(GameObject.FindGameObjectsWithTag("Projectile"));
+        Play.line("Mouse0 x20");
+        Assert.Equal("11/..", Play.text("Ammo"));
+        Play.line("x1");
+        Play.line("R");
+        Assert.NotNull(GameObject.Find("Reload Bar"));
+        Play.line("x49");
+        Assert.Equal("11/..", Play.text("Ammo"));
+        Play.line("x2");
+        Assert.Equal("12/..", Play.text("Ammo"));
+        Assert.Null(GameObject.Find("Reload Bar"));
+        for (int i = 0; i < 12; i++) { Play.line("Mouse0"); Play.line("x13"); }
+        Assert.NotNull(GameObject.Find("Reload Bar"));
+        Play.line("x50");
+        Assert.Equal("12/..", Play.text("Ammo"));
+    }
+
+    [Fact]
+    public void bulletsHurtCritPierceStopAtWallsBreakCratesAndCanBeDodged()
+    {
+        Play.floor();
+        Enemy trooper = Play.place<Enemy>(prefabs[0], new Vector2(3.5f, 0.5f));
+        Play.line("x1");
+        trooper.immobilize(100);
+        trooper.GetComponent<Rigidbody2D>().drag = 1000;
+        Bomb bullet = fire("PlayerBullet", new Vector2(1.5f, 0.5f));
+        Play.line("x20");
+        Assert.Equal(4, health(trooper));
+        Assert.False(bullet.gameObject.activeSelf);
+
+        bullet = fire("PlayerBullet", new Vector2(1.5f, 0.5f));
+        bullet.isCritical = true;
+        Play.line("x20");
+        Assert.Equal(2, health(trooper));
+        Assert.NotNull(GameObject.Find("Crit Text(Clone)"));
+
+        // piercing: on through the trooper, once, and stopped by the wall
+        unlocked(SkillTree.Skill.PiercingShots);
+        trooper.transform.position = new Vector2(3.5f, 0.5f);
+        bullet = fire("PlayerBullet", new Vector2(1.5f, 0.5f));
+        Play.line("x12");
+        Assert.Equal(1, health(trooper));
+        Assert.True(bullet.gameObject.activeSelf);
+        Play.line("x20");
+        Assert.Equal(1, health(trooper));
+        Assert.False(bullet.gameObject.activeSelf);
+
+        // the first bullet of a full magazine kills with OneShot
+        unlocked(SkillTree.Skill.OneShot);
+        Play.line("Mouse0 @3.5,0.5");
+        Assert.Contains(GameObject.FindGameObjectsWithTag("Projectile"), b => b.GetComponent<Bomb>().isCritical);
+
+        Object crate = Play.place<Object>(LevelInfo.Instance.barrelPrefabs[0], new Vector2(-2.5f, 0.5f));
+        fire("PlayerBullet", new Vector2(-0.5f, 0.5f), 90);
+        Play.line("x20");
+        Assert.Equal(2, Play.field<int>(crate, "health"));
+
+        // an enemy bullet hurts the hero unless dodged
+        PlayerStats.Instance.speedBoost();
+        fire("EnemyBullet", new Vector2(2f, 0), 90);
+        Play.line("x10");
+        Assert.Equal(5, LevelInfo.Instance.getPlayerHealth());
+        Assert.NotNull(GameObject.Find("Dodge Text(Clone)"));
+        Play.line("x60");
+        fire("EnemyBullet", new Vector2(2f, 0), 90);
+        Play.line("x10");
+        Assert.Equal(4, LevelInfo.Instance.getPlayerHealth());
+    }
+
+    [Fact]
+    public void aRoomBattlePlacesEnemiesWithinItsDifficultyBudgetOnFloorAndClearingShowsATip()
+    {
+        Play.floor();
+        PlayerStats.Instance.HitsTaken = 4;
+        RoomManager room = Play.enterFirstRoom();
+        Transform battleGround = room.transform.Find("BattleGround");
+        Vector3 size = battleGround.localScale;
+        float budget = Mathf.Pow((size.x + size.y) / 40, 2) * LevelInfo.Instance.getEnemySpawnFactor() * 100;
+        Enemy[] enemies = room.GetComponentsInChildren<Enemy>();
+        Assert.NotEmpty(enemies);
+        Assert.InRange(enemies.Sum(e => e.Difficulty), 0, budget);
+        Tilemap map = room.GetComponent<Tilemap>();
+        foreach (Component placed in enemies.Cast<Component>().Concat(room.GetComponentsInChildren<Object>()))
+            Assert.StartsWith("floor", map.GetTile<Tile>(map.WorldToCell(placed.transform.position)).name);
+
+        foreach (Enemy enemy in enemies) enemy.getHit(99, true);
+        Play.until(() => room.getState() == "IDLE");
+        Assert.Equal(TextRepository.TeleportTip, Play.text("Tip Text"));
+        Assert.Equal(0, PlayerStats.Instance.HitsTaken);
+    }
+
+    [Fact]
+    public void aTrooperDiesGivingEssenceAndForceAndLeavesItsRoom()
+    {
+        Play.floor();
+        LevelInfo.Instance.useForce(50);
+        RoomManager room = Play.enterFirstRoom();
+        Enemy[] enemies = room.GetComponentsInChildren<Enemy>();
+        Enemy dead = enemies[0];
+        dead.getHit(99, true);
+        Assert.Equal("st_dying", dead.GetComponent<Animator>().state);
+        Assert.All(dead.GetComponents<Collider2D>(), c => Assert.False(c.enabled));
+        Assert.Equal(10, PlayerStats.Instance.PlayerEssence);
+        Assert.Equal(60, LevelInfo.Instance.getForceBar());
+        Play.line("x45");
+        Assert.True(dead == null);
+        foreach (Enemy enemy in enemies.Skip(1)) enemy.getHit(99, true);
+        Play.until(() => room.getState() == "IDLE");
+    }
+
+    [Fact]
+    public void aTrooperNoticesTheHeroThenChasesAndShootsAndStaysStillWhileImmobilized()
+    {
+        Play.floor();
+        Enemy trooper = Play.place<Enemy>(prefabs[0], new Vector2(3.5f, 0.5f));
+        Play.line("x2");
+        Assert.Equal("ALERT", state(trooper));
+        Assert.NotNull(trooper.transform.Find("Alert Effect(Clone)"));
+        Play.line("x50");
+        Assert.Equal("CHASE", state(trooper));
+        Play.until(() => GameObject.FindGameObjectsWithTag("EnemyProjectile").Length > 0, 100);
+        Play.until(() => LevelInfo.Instance.getPlayerHealth() < 5, 200);
+
+        // held: it only drifts to a stop
+        trooper.immobilize(2);
+        Play.line("x20");
+        Vector3 still = trooper.transform.position;
+        Play.line("x50");
+        Assert.InRange((trooper.transform.position - still).magnitude, 0, 0.01f);
+
+        // the baton swings at close range
+        Enemy baton = Play.place<Enemy>(prefabs.First(p => p.GetComponent<BatonTrooper>() != null), new Vector2(1.5f, 0.5f));
+        baton.gainAggro();
+        Play.until(() => baton.transform.Find("FireObject/Weapon").GetComponent<Animator>().state == "baton", 200);
+    }
+
+    [Fact]
+    public void blinkingMakesTheRoomsEnemiesLoseTheHero()
+    {
+        Play.floor();
+        RoomManager room = Play.enterFirstRoom();
+        Enemy[] enemies = room.GetComponentsInChildren<Enemy>();
+        foreach (Enemy enemy in enemies) enemy.gainAggro();
+        Play.line("F @12,0.5");
+        Assert.All(enemies, e => Assert.Equal("PATROL", state(e)));
+    }
+
+    [Fact]
+    public void pathsGoAroundWallsAndThereIsNoneThroughAClosedOne()
+    {
+        Play.floor();
+        Tilemap minimap = RoomTemplates.Instance.rooms[0].transform.Find("Minimap").GetComponent<Tilemap>();
+        for (int y = -5; y < 4; y++) minimap.SetTile(new Vector3Int(0, y, 0), null);
+        Pathfinding.Instance.generateArray(minimap);
+        var path = Pathfinding.Instance.findVectorPath(new Vector2(-2.5f, -3.5f), new Vector2(2.5f, -3.5f));
+        Assert.Equal(new Vector2(2.5f, -3.5f), path.Last());
+        Assert.Contains(path, p => p == new Vector2(0.5f, 4.5f));
+        Assert.All(path, p => Assert.True(minimap.HasTile(minimap.WorldToCell(p))));
+        minimap.SetTile(new Vector3Int(0, 4, 0), null);
+        Pathfinding.Instance.generateArray(minimap);
+        Assert.Empty(Pathfinding.Instance.findVectorPath(new Vector2(-2.5f, -3.5f), new Vector2(2.5f, -3.5f)));
+    }
+}

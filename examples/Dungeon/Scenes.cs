@@ -81,7 +81,7 @@ public static class Scenes
         levelInfo.bulletSpeed = 12f;
         levelInfo.enemyBulletSpeed = 6f;
         levelInfo.enemySight = 6f;
-        levelInfo.maxForceBar = 100;
+        levelInfo.maxForceBar = 150;
         levelInfo.enemySpeed = 150f;
         levelInfo.playerSpeed = 250f;
         levelInfo.playerFireRate = 4f;
@@ -113,7 +113,7 @@ public static class Scenes
         PlayerStats stats = make("PlayerStats").AddComponent<PlayerStats>();
         foreach (string field in new[] { "baseSpeed", "origSpeed" }) Host.Set(stats, field, 250);
         Host.Set(stats, "baseHealth", 5);
-        Host.Set(stats, "baseForce", 100);
+        Host.Set(stats, "baseForce", 150);
 
         SoundManager sound = make("SoundManager").AddComponent<SoundManager>();
         sound.soundArray = Enum.GetValues(typeof(SoundManager.Sound)).Cast<SoundManager.Sound>()

@@ -187,7 +187,15 @@ namespace UnityEngine
         public T GetComponentInParent<T>() { for (var t = tr; t != null; t = t.parentT) { var c = t.go.GetComponent<T>(); if (c != null) return c; } return default; }
         public bool CompareTag(string t) => tag == t;
 
-        public static GameObject Find(string name) => Engine.sceneObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
+        // a name with '/' is a path down the hierarchy
+        public static GameObject Find(string name)
+        {
+            string[] path = name.Split('/', 2);
+            GameObject first = Engine.sceneObjects().FirstOrDefault(g => g.name == path[0] && g.activeInHierarchy);
+            if (first == null || path.Length == 1) return first;
+            Transform t = first.tr.Find(path[1]);
+            return t != null && t.go.activeInHierarchy ? t.go : null;
+        }
         public static GameObject FindGameObjectWithTag(string tag) => Engine.sceneObjects().FirstOrDefault(g => g.tag == tag && g.activeInHierarchy);
         public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
         public static GameObject[] FindGameObjectsWithTag(string tag) => Engine.sceneObjects().Where(g => g.tag == tag && g.activeInHierarchy).ToArray();

@@ -123,7 +123,7 @@ public class CombatTests
         Assert.Equal("st_dying", dead.GetComponent<Animator>().state);
         Assert.All(dead.GetComponents<Collider2D>(), c => Assert.False(c.enabled));
         Assert.Equal(10, PlayerStats.Instance.PlayerEssence);
-        Assert.Equal(60, LevelInfo.Instance.getForceBar());
+        Assert.Equal(110, LevelInfo.Instance.getForceBar());
         Play.line("x45");
         Assert.True(dead == null);
         foreach (Enemy enemy in enemies.Skip(1)) enemy.getHit(99, true);

@@ -23,6 +23,7 @@ public static class Play
     {
         start("Dungeon", seed);
         until(() => !LevelInfo.Instance.getPaused() && RoomTemplates.Instance.corridors.Count == 0 && exits().Length > 0 && hero.GetComponent<Shooting>().enabled);
+        Host.Step();
         return RoomTemplates.Instance;
     }
 

@@ -69,7 +69,7 @@ public static class BossScenes
         bossManager.exitPos = exitPos;
         bossManager.cameraTarget = GameObject.Find("CameraPos");
         bossManager.upgradeEffectPrefab = Art.Effect("Upgrade Effect");
-        bossManager.upgrade = rifle();
+        bossManager.upgrade = Scenes.weapon<Weapon>("rifle", "AUTO", 30, 2, 8, Art.Effect("Rifle Blaster Effect")).gameObject;
         Transform canvas = GameObject.Find("Canvas").transform;
         if (final)
         {
@@ -118,26 +118,5 @@ public static class BossScenes
         weapon.AddComponent<SpriteRenderer>();
         weapon.AddComponent<Animator>();
         return boss;
-    }
-
-    // the final fight's reward
-    static GameObject rifle()
-    {
-        GameObject rifle = Host.Prefab(Scenes.make("Rifle"));
-        rifle.AddComponent<SpriteRenderer>();
-        rifle.AddComponent<Animator>();
-        Weapon weapon = rifle.AddComponent<Weapon>();
-        weapon.weaponName = "rifle";
-        weapon.type = "AUTO";
-        weapon.maxAmmo = 30;
-        weapon.autoFireRate = 2;
-        weapon.UISprite = Art.Sprite();
-        weapon.abilityIcon = Art.Sprite();
-        weapon.uniqueAbilityCost = 30;
-        weapon.uniqueAbilityCD = 8;
-        GameObject effect = Art.Effect("Rifle Blaster Effect");
-        Host.Set(weapon, "blasterEffectPrefab", effect);
-        Host.Set(weapon, "critBlasterEffectPrefab", effect);
-        return rifle;
     }
 }

@@ -13,7 +13,7 @@ public static class Combat
             trooper<AHPTrooper>("AHPTrooper", 10, alert, blaster),
             trooper<BatonTrooper>("BatonTrooper", 10, alert, blaster),
             trooper<BurstTrooper>("BurstTrooper", 15, alert, blaster),
-            trooper<DualieTrooper>("DualieTrooper", 40, alert, blaster),
+            trooper<DualieTrooper>("DualieTrooper", 30, alert, blaster),
         };
     }
 

@@ -92,23 +92,10 @@ public static class Scenes
 
         GameObject hitEffect = Art.Effect("Hit Effect");
         GameObject blasterEffect = Art.Effect("Blaster Effect");
-        GameObject pistol = Host.Prefab(make("Pistol"));
-        pistol.AddComponent<SpriteRenderer>().sprite = Art.Sprite();
-        pistol.AddComponent<Animator>();
-        Pistol gun = pistol.AddComponent<Pistol>();
-        gun.weaponName = "pistol";
-        gun.type = "SEMI";
-        gun.maxAmmo = 12;
-        gun.autoFireRate = 1;
-        gun.spread = 0.1f;
-        gun.UISprite = Art.Sprite();
-        gun.abilityIcon = Art.Sprite();
-        gun.uniqueAbilityCost = 30;
-        gun.uniqueAbilityCD = 5;
-        gun.explBullet = bulletPrefab("Exploding Shot", "Projectile", Art.Effect("Explosion"));
-        Host.Set(gun, "blasterEffectPrefab", blasterEffect);
-        Host.Set(gun, "critBlasterEffectPrefab", blasterEffect);
-        levelInfo.currWeapon = pistol;
+        Pistol pistol = weapon<Pistol>("pistol", "SEMI", 12, 1, 5, blasterEffect);
+        pistol.spread = 0.1f;
+        pistol.explBullet = bulletPrefab("Exploding Shot", "Projectile", Art.Effect("Explosion"));
+        levelInfo.currWeapon = pistol.gameObject;
 
         PlayerStats stats = make("PlayerStats").AddComponent<PlayerStats>();
         foreach (string field in new[] { "baseSpeed", "origSpeed" }) Host.Set(stats, field, 250);
@@ -160,6 +147,26 @@ public static class Scenes
         Host.Set(GameObject.Find("Cursor").GetComponent<CursorScript>(), "cursorTexture", new Texture2D(16, 16) { name = "cursor" });
         make("Debugger").AddComponent<DebugStuff.Debugger>();
         return hero;
+    }
+
+    // a weapon prefab the hero can hold
+    public static T weapon<T>(string name, string type, int maxAmmo, float autoFireRate, float abilityCooldown, GameObject blasterEffect) where T : Weapon
+    {
+        GameObject prefab = Host.Prefab(make(name));
+        prefab.AddComponent<SpriteRenderer>().sprite = Art.Sprite();
+        prefab.AddComponent<Animator>();
+        T weapon = prefab.AddComponent<T>();
+        weapon.weaponName = name;
+        weapon.type = type;
+        weapon.maxAmmo = maxAmmo;
+        weapon.autoFireRate = autoFireRate;
+        weapon.UISprite = Art.Sprite();
+        weapon.abilityIcon = Art.Sprite();
+        weapon.uniqueAbilityCost = 30;
+        weapon.uniqueAbilityCD = abilityCooldown;
+        Host.Set(weapon, "blasterEffectPrefab", blasterEffect);
+        Host.Set(weapon, "critBlasterEffectPrefab", blasterEffect);
+        return weapon;
     }
 
     static GameObject textEffect(string name, string content)

@@ -117,6 +117,9 @@ public class CombatTests
         Play.floor();
         LevelInfo.Instance.useForce(50);
         RoomManager room = Play.enterFirstRoom();
+        unlocked(SkillTree.Skill.KillShield);
+        Play.line("Mouse0 @20,0.5");
+        Assert.Equal("11/..", Play.text("Ammo"));
         Enemy[] enemies = room.GetComponentsInChildren<Enemy>();
         Enemy dead = enemies[0];
         dead.getHit(99, true);
@@ -124,6 +127,15 @@ public class CombatTests
         Assert.All(dead.GetComponents<Collider2D>(), c => Assert.False(c.enabled));
         Assert.Equal(10, PlayerStats.Instance.PlayerEssence);
         Assert.Equal(110, LevelInfo.Instance.getForceBar());
+        Assert.True(LevelInfo.Instance.isInvinc);
+        // KillRefresh: double essence, a full magazine and a dodging speed boost
+        unlocked(SkillTree.Skill.KillRefresh);
+        Enemy second = Play.place<Enemy>(prefabs[0], new Vector2(-3.5f, 0.5f));
+        Play.line("x1");
+        second.getHit(99, true);
+        Assert.Equal(30, PlayerStats.Instance.PlayerEssence);
+        Assert.Equal("12/..", Play.text("Ammo"));
+        Assert.Equal(1f, PlayerStats.Instance.DodgeChance);
         Play.line("x45");
         Assert.True(dead == null);
         foreach (Enemy enemy in enemies.Skip(1)) enemy.getHit(99, true);
@@ -154,6 +166,46 @@ public class CombatTests
         Enemy baton = Play.place<Enemy>(prefabs.First(p => p.GetComponent<BatonTrooper>() != null), new Vector2(1.5f, 0.5f));
         baton.gainAggro();
         Play.until(() => baton.transform.Find("FireObject/Weapon").GetComponent<Animator>().state == "baton", 200);
+    }
+
+    [Fact]
+    public void aDualieTrooperFightsInADungeonRoomAndDiesThere()
+    {
+        Play.floor();
+        Enemy dualie = Play.place<Enemy>(prefabs.First(p => p.GetComponent<DualieTrooper>() != null), new Vector2(3.5f, 0.5f));
+        Play.line("x1");
+        Assert.Equal(11, health(dualie));
+        dualie.gainAggro();
+        Play.until(() => GameObject.FindGameObjectsWithTag("EnemyProjectile").Length > 0, 300);
+        dualie.getHit(10, true);
+        Assert.Equal("st_hurt", dualie.GetComponent<Animator>().state);
+        Play.line("x30");
+        dualie.getHit(1, true);
+        Assert.Equal("st_dying", dualie.GetComponent<Animator>().state);
+        Assert.Equal(20, PlayerStats.Instance.PlayerEssence);
+        Play.line("x45");
+        Assert.True(dualie == null);
+    }
+
+    [Fact]
+    public void whileTheAlarmIsOnWavesOfEnemiesComeIntoTheRoom()
+    {
+        Play.floor();
+        LightManager.LightInstance.activateAlarm();
+        Play.line("x1");
+        Assert.NotNull(GameObject.Find("Alarm Text"));
+        Assert.NotNull(GameObject.Find("hero1/PlayerLight"));
+        RoomManager room = Play.enterFirstRoom();
+        PlayerStats.Instance.GodEnabled = true;
+        Play.line("I");
+        int before = room.GetComponentsInChildren<Enemy>().Length;
+        Play.line("x500");
+        Enemy[] now = room.GetComponentsInChildren<Enemy>();
+        Assert.True(now.Length > before);
+        Play.line("x60");
+        Assert.Contains(now, e => state(e) == "CHASE" || state(e) == "DEFAULT");
+        LightManager.LightInstance.deactivateAlarm();
+        Assert.Null(GameObject.Find("Alarm Text"));
     }
 
     [Fact]

@@ -68,6 +68,9 @@ public class MenuTests
         Play.line("click CriticalStrikes");
         Assert.Equal(20, PlayerStats.Instance.PlayerEssence);
         Assert.Equal(0.25f, PlayerStats.Instance.CriticalChance);
+        Play.line("click FireRateI");
+        Assert.Equal(0, PlayerStats.Instance.PlayerEssence);
+        Assert.Equal(4f * 1.2f, LevelInfo.Instance.getPlayerFireRate());
     }
 
     [Fact]

@@ -315,7 +315,7 @@ public class LevelInfo : MonoBehaviour
 
     public float getPlayerFireRate() 
     {
-        return playerFireRate;
+        return playerFireRate * PlayerStats.Instance.FireRate;
     }
 
     public int getPlayerHealth() 

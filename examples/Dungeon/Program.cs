@@ -37,6 +37,7 @@ public static class Program
             string name = string.Join(" ", words.Skip(1));
             GameObject target = find(name);
             if (target == null) return "no " + name + " on the screen";
+            Host.Hold();
             SkillButton skill = target.GetComponent<SkillButton>();
             if (words[0] == "show") target.SetActive(true);
             else if (words[0] == "hover") skill?.onHover();

@@ -263,6 +263,7 @@ public static class Scenes
         manager.lockedColor = new Color(0.4f, 0.4f, 0.4f);
         text("Essence", managerObject.transform);
         manager.treeMenuObject = ui("TreeMenu", managerObject.transform);
+        ui("Exit", managerObject.transform).AddComponent<Button>().onClick.AddListener(manager.exitButton);
         var trees = new (SkillTree.Tree tree, SkillTree.Skill[] skills)[]
         {
             (SkillTree.Tree.Resolve, new[] { SkillTree.Skill.Resolve, SkillTree.Skill.HealthI, SkillTree.Skill.HealthII, SkillTree.Skill.Retaliate, SkillTree.Skill.Sturdy,

@@ -120,7 +120,6 @@ namespace UnityEngine
             Time.deltaTime = 0.02f * Time.timeScale;
             Time.time += Time.deltaTime;
             Time.unscaledTime += 0.02f;
-            Time.frameCount++;
 
             startPending();
             fixedAccumulator += Time.deltaTime;

@@ -81,7 +81,6 @@ namespace UnityEngine
                     Engine.send(mb, value ? "OnEnable" : "OnDisable");
             }
         }
-        public bool isActiveAndEnabled => enabled && go.activeInHierarchy;
     }
 
     public class Coroutine
@@ -103,15 +102,12 @@ namespace UnityEngine
             Engine.resume(c);
             return c;
         }
-        public void StopCoroutine(Coroutine c) { if (c != null) c.done = true; }
         public void StopAllCoroutines() { foreach (var c in Engine.coroutines) if (c.owner == (object)this) c.done = true; }
 
         // Invoke and CancelInvoke run in scaled time
         public void Invoke(string methodName, float time) => Engine.invokes.Add(new Engine.Invocation { owner = this, method = methodName, at = Time.time + time });
         public void CancelInvoke() { Engine.invokes.RemoveAll(i => i.owner == (object)this); }
         public void CancelInvoke(string methodName) { Engine.invokes.RemoveAll(i => i.owner == (object)this && i.method == methodName); }
-        public bool IsInvoking(string methodName) => Engine.invokes.Any(i => i.owner == (object)this && i.method == methodName);
-        public static void print(object message) => Debug.Log(message);
     }
 
     public sealed class GameObject : Object
@@ -197,7 +193,6 @@ namespace UnityEngine
             return t != null && t.go.activeInHierarchy ? t.go : null;
         }
         public static GameObject FindGameObjectWithTag(string tag) => Engine.sceneObjects().FirstOrDefault(g => g.tag == tag && g.activeInHierarchy);
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
         public static GameObject[] FindGameObjectsWithTag(string tag) => Engine.sceneObjects().Where(g => g.tag == tag && g.activeInHierarchy).ToArray();
     }
 
@@ -230,7 +225,6 @@ namespace UnityEngine
             set { check(); localRot = parentT == null ? value : parentT.rotation.inverse * value; }
         }
         public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
-        public Vector3 localEulerAngles { get => localRot.eulerAngles; set => localRot = Quaternion.Euler(value); }
         public Vector3 up => rotation * Vector3.up;
         public Vector3 right => rotation * Vector3.right;
 
@@ -277,7 +271,5 @@ namespace UnityEngine
             position = point + q * (position - point);
             rotation = q * rotation;
         }
-        public Vector3 TransformPoint(Vector3 p) => position + rotation * Vector3.Scale(lossyScale, p);
-        public bool IsChildOf(Transform p) { for (var t = this; t != null; t = t.parentT) if (t == p) return true; return false; }
     }
 }

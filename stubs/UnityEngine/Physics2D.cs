@@ -7,19 +7,14 @@ using UnityEngine.Tilemaps;
 
 namespace UnityEngine
 {
-    public enum RigidbodyType2D { Dynamic, Kinematic, Static }
-
     public class Rigidbody2D : Component
     {
         internal Vector2 vel;
         [NonSerialized] internal Vector2? moveTarget;
-        public float mass = 1, drag, angularVelocity, gravityScale = 1;
-        public RigidbodyType2D bodyType;
-        public bool isKinematic { get => bodyType == RigidbodyType2D.Kinematic; set => bodyType = value ? RigidbodyType2D.Kinematic : RigidbodyType2D.Dynamic; }
+        public float mass = 1, drag;
         public Vector2 velocity { get { check(); return vel; } set { check(); vel = value; } }
         public Vector2 position { get { check(); return transform.position; } set { check(); var p = transform.position; transform.position = new Vector3(value.x, value.y, p.z); } }
         public void MovePosition(Vector2 p) { check(); moveTarget = p; }
-        public void AddForce(Vector2 f) { check(); vel += f / mass; }
     }
 
     public class Collider2D : Behaviour
@@ -50,7 +45,6 @@ namespace UnityEngine
     public class Collision2D
     {
         public Collider2D collider { get; internal set; }
-        public Rigidbody2D rigidbody => collider.attachedRigidbody;
         public GameObject gameObject => collider.gameObject;
         public Transform transform => collider.transform;
     }
@@ -158,8 +152,6 @@ namespace UnityEngine
             colliders().Where(c => queryable(c, layerMask) && (c is TilemapCollider2D t ? t.overlaps(point, new Vector2(radius, radius), true)
                 : shapeOverlap(point, new Vector2(radius, radius), true, c.center, c.half, c.isCircle))).ToArray();
 
-        public static Collider2D OverlapPoint(Vector2 point, int layerMask = -1) => colliders().FirstOrDefault(c => queryable(c, layerMask) && contains(c, point));
-
         // ---- the fixed step: move bodies, then send enter/exit messages for pairs that began or ended touching
         internal static void simulate(float dt)
         {
@@ -169,7 +161,7 @@ namespace UnityEngine
             foreach (var rb in Engine.sceneObjects().Where(g => g.activeInHierarchy).Select(g => g.GetComponent<Rigidbody2D>()).Where(r => r != null).ToList())
             {
                 if (rb.moveTarget.HasValue) { rb.position = rb.moveTarget.Value; rb.moveTarget = null; continue; }
-                if (rb.bodyType == RigidbodyType2D.Static || rb.vel == Vector2.zero) continue;
+                if (rb.vel == Vector2.zero) continue;
                 var own = all.Where(c => !c.isTrigger && c.attachedRigidbody == rb).ToList();
                 Vector2 step = rb.vel * dt;
                 tryMove(rb, new Vector2(step.x, 0), own, solidStatic, now);

@@ -13,8 +13,7 @@ namespace UnityEngine
         public static float unscaledDeltaTime { get; internal set; }
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float timeScale { get; set; } = 1f;
-        public static int frameCount { get; internal set; }
-        internal static void reset() { time = unscaledTime = deltaTime = unscaledDeltaTime = 0; timeScale = 1; fixedDeltaTime = 0.02f; frameCount = 0; }
+        internal static void reset() { time = unscaledTime = deltaTime = unscaledDeltaTime = 0; timeScale = 1; fixedDeltaTime = 0.02f; }
     }
 
     public enum KeyCode
@@ -37,7 +36,6 @@ namespace UnityEngine
         public static bool GetKey(KeyCode k) => held.Contains(k);
         public static bool GetKeyDown(KeyCode k) => held.Contains(k) && !last.Contains(k);
         public static bool GetKeyUp(KeyCode k) => !held.Contains(k) && last.Contains(k);
-        public static bool GetMouseButton(int b) => GetKey(KeyCode.Mouse0 + b);
         public static bool GetMouseButtonDown(int b) => GetKeyDown(KeyCode.Mouse0 + b);
         public static bool GetMouseButtonUp(int b) => GetKeyUp(KeyCode.Mouse0 + b);
         // the virtual buttons of the default input settings: Fire1 is the left mouse button, Fire2 the right one
@@ -49,11 +47,9 @@ namespace UnityEngine
 
     public class Camera : Behaviour
     {
-        public float orthographicSize = 5;
         public static Camera main { get { var g = GameObject.FindGameObjectWithTag("MainCamera"); return g == null ? null : g.GetComponent<Camera>(); } }
         // screen coordinates are world coordinates in this stand-in: the host points in the world
         public Vector3 ScreenToWorldPoint(Vector3 p) => new Vector3(p.x, p.y, transform.position.z + p.z);
-        public Vector3 WorldToScreenPoint(Vector3 p) => new Vector3(p.x, p.y, 0);
     }
 
     public static class Screen { public static int width = 1920, height = 1080; }
@@ -67,14 +63,12 @@ namespace UnityEngine
         public static event LogCallback logMessageReceived;
         internal static LogCallback logCallbacks { set { logMessageReceived = value; } }
         internal static void log(string message, string stack, LogType type) => logMessageReceived?.Invoke(message, stack, type);
-        public static bool isQuitting { get; private set; }
-        public static void Quit() { isQuitting = true; }
+        public static void Quit() { }
     }
 
     public static class Debug
     {
         public static void Log(object message) => Application.log(message?.ToString() ?? "Null", Environment.StackTrace, LogType.Log);
-        public static void LogWarning(object message) => Application.log(message?.ToString(), Environment.StackTrace, LogType.Warning);
         public static void LogError(object message) => Application.log(message?.ToString(), Environment.StackTrace, LogType.Error);
         public static void LogException(Exception e) => Application.log(e.GetType().Name + ": " + e.Message, e.StackTrace, LogType.Exception);
     }
@@ -91,7 +85,6 @@ namespace UnityEngine
         public static readonly List<string> drawn = new List<string>();
         public static void DrawTexture(Rect r, Texture2D t) => drawn.Add($"texture {t?.name} at ({r.x:F1}, {r.y:F1})");
         public static string TextArea(Rect r, string text) { drawn.Add(text); return text; }
-        public static void Label(Rect r, string text) => drawn.Add(text);
     }
 
     public class Texture2D : Object { public Texture2D(int w, int h) { } }
@@ -129,8 +122,7 @@ namespace UnityEngine
     {
         public Sprite sprite;
         public Color color = Color.white;
-        public bool flipX, flipY;
-        public int sortingOrder;
+        public bool flipX;
     }
 
     // the Animator keeps the state played and the parameters set, so they can be read
@@ -142,8 +134,6 @@ namespace UnityEngine
         public void Play(string stateName) { state = stateName; }
         public void SetFloat(string n, float v) { floats[n] = v; }
         public float GetFloat(string n) => floats.TryGetValue(n, out var v) ? v : 0f;
-        public void SetBool(string n, bool v) { floats[n] = v ? 1 : 0; }
-        public bool GetBool(string n) => GetFloat(n) != 0;
         public void SetTrigger(string n) { triggers.Add(n); }
         public void ResetTrigger(string n) { triggers.Remove(n); }
         public bool IsTriggerSet(string n) => triggers.Contains(n);
@@ -153,8 +143,7 @@ namespace UnityEngine
     {
         static readonly string[] names = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI" };
         public static int NameToLayer(string n) => Array.IndexOf(names, n);
-        public static int GetMask(params string[] layers) { int m = 0; foreach (var l in layers) m |= 1 << NameToLayer(l); return m; }
     }
 
-    public class Grid : Behaviour { public Vector3 cellSize = Vector3.one; }
+    public class Grid : Behaviour { }
 }

@@ -23,7 +23,6 @@ namespace UnityEngine.Tilemaps
         public TileBase GetTile(Vector3Int cell) => GetTile<TileBase>(cell);
         public bool HasTile(Vector3Int cell) => tiles.ContainsKey(cell);
         public void SetTile(Vector3Int cell, TileBase tile) { if (tile == null) tiles.Remove(cell); else tiles[cell] = tile; }
-        public void ClearAllTiles() => tiles.Clear();
         public Vector3Int WorldToCell(Vector3 world)
         {
             Vector3 p = world - transform.position;

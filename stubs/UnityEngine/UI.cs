@@ -16,7 +16,6 @@ namespace UnityEngine.Events
     {
         readonly List<Action> listeners = new List<Action>();
         public void AddListener(Action a) => listeners.Add(a);
-        public void RemoveAllListeners() => listeners.Clear();
         public void Invoke() { foreach (var a in listeners.ToArray()) a(); }
     }
 }
@@ -24,17 +23,15 @@ namespace UnityEngine.Events
 namespace UnityEngine.UI
 {
     public class Graphic : Behaviour { public Color color = Color.white; }
-    public class Text : Graphic { public string text = ""; public Font font; public int fontSize = 14; }
+    public class Text : Graphic { public string text = ""; }
     public class Image : Graphic { public Sprite sprite; public float fillAmount = 1; }
 
     public class Slider : Behaviour
     {
         float current;
         public float minValue, maxValue = 1;
-        public bool wholeNumbers;
         // the value stays within minValue..maxValue, as Unity's does
-        public float value { get => current; set => current = Mathf.Clamp(wholeNumbers ? Mathf.RoundToInt(value) : value, minValue, maxValue); }
-        public Image fillRect;
+        public float value { get => current; set => current = Mathf.Clamp(value, minValue, maxValue); }
     }
 
     [Serializable]

@@ -25,12 +25,15 @@ public class MenuTests
         Assert.Equal("Essence: 7", Play.text("Essence"));
         Assert.Equal(SoundManager.Instance.MenuVolume, music.volume);
 
-        Play.line("x1");
-        Play.line("B");
+        Play.line("click Exit");
         Assert.False(LevelInfo.Instance.getPaused());
         Assert.Equal(1f, Time.timeScale);
         Assert.Null(GameObject.Find("SkillTreeManager"));
         Assert.Equal(SoundManager.Instance.DefaultVolume, music.volume);
+        Play.line("B");
+        Play.line("x1");
+        Play.line("B");
+        Assert.Null(GameObject.Find("SkillTreeManager"));
 
         Play.line("P");
         Play.line("B");

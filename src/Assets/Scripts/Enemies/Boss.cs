@@ -33,6 +33,7 @@ public abstract class Boss : Enemy
         patrolDir = new Vector2(0,0);
 
         state = "ALERT";
+        if (BossManager.Instance == null) health = indHealth; //in a dungeon room no manager sets it
 
         blasterAnimator = transform.Find("FireObject").Find("Weapon").GetComponent<Animator>();
 
@@ -82,7 +83,7 @@ public abstract class Boss : Enemy
             }
         }
 
-        if (BossManager.Instance.started == false) {
+        if (BossManager.Instance != null && BossManager.Instance.started == false) {
             return;
         }
 
@@ -122,7 +123,7 @@ public abstract class Boss : Enemy
             return;
         }
 
-        if (BossManager.Instance.started == false) {
+        if (BossManager.Instance != null && BossManager.Instance.started == false) {
             return;
         }
 

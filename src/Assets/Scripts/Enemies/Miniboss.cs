@@ -3,7 +3,6 @@ using UnityEngine;
 /*
  * A boss that fights on the boss floors (started by its BossManager) and in dungeon rooms,
  * where there is no BossManager: there it starts at once, with the health of its kind.
- * Unity sends Start/Update/FixedUpdate to these, the most derived ones, in place of Boss's.
  */
 public class Miniboss : Boss
 {
@@ -22,38 +21,6 @@ public class Miniboss : Boss
     protected override void changeAction(string newState)
     {
         state = newState;
-    }
-
-    // Start is called before the first frame update
-    void Start()
-    {
-        setup();
-        changeFaceDir(90);
-        state = "ALERT";
-        if (BossManager.Instance == null) {
-            health = indHealth;
-        }
-    }
-
-    void Update()
-    {
-        if (levelInfo.getPaused() || dying || !isMobile() || !fightStarted()) {
-            return;
-        }
-        updateAnimations();
-    }
-
-    void FixedUpdate()
-    {
-        if (levelInfo.getPaused() || dying || mobile == false || !fightStarted()) {
-            return;
-        }
-        doBehaviour(lookAtPlayer());
-    }
-
-    bool fightStarted()
-    {
-        return BossManager.Instance == null || BossManager.Instance.started;
     }
 
     public override void gainAggro()

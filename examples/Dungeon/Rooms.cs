@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.Tilemaps;
 
@@ -23,26 +24,26 @@ public static class Rooms
         explBarrel = Combat.explBarrelPrefab();
 
         templates.starting = new[] {
-            room("Start 12x12 LRUD", 12, 12, null, false, ("RIGHT", 4), ("LEFT", 5), ("UP", 4), ("DOWN", 6)),
-            room("Start 12x12 RU", 12, 12, null, false, ("RIGHT", 4), ("UP", 5)),
+            room("Start 12x12 LRUD", 12, 12, null, ("RIGHT", 4), ("LEFT", 5), ("UP", 4), ("DOWN", 6)),
+            room("Start 12x12 RU", 12, 12, null, ("RIGHT", 4), ("UP", 5)),
         };
         templates.left = new[] {
-            room("Room 10x10 L", 10, 10, "LEFT", true),
-            room("Room 12x12 L", 12, 12, "LEFT", false, ("UP", 4), ("RIGHT", 5)),
-            room("Room 16x12 L", 16, 12, "LEFT", true, ("DOWN", 5)),
+            room("Room 10x10 L", 10, 10, "LEFT"),
+            room("Room 12x12 L", 12, 12, "LEFT", ("UP", 4), ("RIGHT", 5)),
+            room("Room 16x12 L", 16, 12, "LEFT", ("DOWN", 5)),
         };
         templates.right = new[] {
-            room("Room 10x10 R", 10, 10, "RIGHT", false),
-            room("Room 14x10 R", 14, 10, "RIGHT", true, ("UP", 6), ("LEFT", 4)),
-            room("Room 12x12 R", 12, 12, "RIGHT", false, ("DOWN", 4)),
+            room("Room 10x10 R", 10, 10, "RIGHT"),
+            room("Room 14x10 R", 14, 10, "RIGHT", ("UP", 6), ("LEFT", 4)),
+            room("Room 12x12 R", 12, 12, "RIGHT", ("DOWN", 4)),
         };
         templates.up = new[] {
-            room("Room 10x10 U", 10, 10, "UP", true),
-            room("Room 12x14 U", 12, 14, "UP", false, ("LEFT", 5), ("DOWN", 4)),
+            room("Room 10x10 U", 10, 10, "UP"),
+            room("Room 12x14 U", 12, 14, "UP", ("LEFT", 5), ("DOWN", 4)),
         };
         templates.down = new[] {
-            room("Room 10x10 D", 10, 10, "DOWN", false),
-            room("Room 16x12 D", 16, 12, "DOWN", true, ("UP", 4), ("RIGHT", 6)),
+            room("Room 10x10 D", 10, 10, "DOWN"),
+            room("Room 16x12 D", 16, 12, "DOWN", ("UP", 4), ("RIGHT", 6)),
         };
 
         Host.Set(templates, "wallTileL", Art.Tile("wallL", true));
@@ -58,8 +59,8 @@ public static class Rooms
     }
 
     // A room prefab: its own opening on side `opening` (none for a starting room),
-    // a Door in that opening if `door`, and corridors (direction, length) on other sides.
-    static GameObject room(string name, int w, int h, string opening, bool door, params (string dir, int length)[] corridors)
+    // corridors (direction, length) on other sides, and a Door in each opening.
+    static GameObject room(string name, int w, int h, string opening, params (string dir, int length)[] corridors)
     {
         var go = new GameObject(name);
         go.tag = "Map";
@@ -101,11 +102,11 @@ public static class Rooms
 
         foreach (var c in corridors) corridor(go, c.dir, c.length, w, h);
 
-        if (door)
+        foreach (string side in corridors.Select(c => c.dir).Prepend(opening).Where(side => side != null))
         {
             // a thin slab on the outer side of the opening cell: it never closes on a hero who has reached the floor
-            var cell = edgeCell(opening, w, h);
-            Vector3 outward = direction(opening);
+            var cell = edgeCell(side, w, h);
+            Vector3 outward = direction(side);
             var d = child(go, "Door", new Vector3(cell.x + 0.5f, cell.y + 0.5f, 0) + outward * 0.375f);
             d.AddComponent<SpriteRenderer>().sprite = Art.Sprite();
             var doorCollider = d.AddComponent<BoxCollider2D>();

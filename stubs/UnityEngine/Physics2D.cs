@@ -1,4 +1,4 @@
-// Stand-in for Unity: plain 2D physics. Rigidbody2D moves by its velocity each fixed step and is stopped by solid colliders;
+// Stand-in for Unity: plain 2D physics. Rigidbody2D moves by its velocity (or MovePosition) each fixed step and is stopped by solid colliders, its own aside;
 // circle, box and tilemap colliders (axis-aligned, scaled by the transform) raise trigger and collision messages; ray and overlap queries.
 using System;
 using System.Collections.Generic;
@@ -156,17 +156,26 @@ namespace UnityEngine
         internal static void simulate(float dt)
         {
             var all = colliders();
-            var solidStatic = all.Where(c => !c.isTrigger && c.attachedRigidbody == null).ToList();
+            var solid = all.Where(c => !c.isTrigger).ToList();
             var now = new HashSet<(Collider2D, Collider2D)>();
             foreach (var rb in Engine.sceneObjects().Where(g => g.activeInHierarchy).Select(g => g.GetComponent<Rigidbody2D>()).Where(r => r != null).ToList())
             {
-                if (rb.moveTarget.HasValue) { rb.position = rb.moveTarget.Value; rb.moveTarget = null; continue; }
-                if (rb.vel == Vector2.zero) continue;
-                var own = all.Where(c => !c.isTrigger && c.attachedRigidbody == rb).ToList();
-                Vector2 step = rb.vel * dt;
-                tryMove(rb, new Vector2(step.x, 0), own, solidStatic, now);
-                tryMove(rb, new Vector2(0, step.y), own, solidStatic, now);
-                if (rb.drag > 0) rb.vel *= 1f / (1f + rb.drag * dt);
+                var own = solid.Where(c => c.attachedRigidbody == rb).ToList();
+                var others = solid.Where(c => c.attachedRigidbody != rb).ToList();
+                // MovePosition's step is stopped by solid colliders as a velocity move is
+                Vector2 step = rb.moveTarget.HasValue ? rb.moveTarget.Value - rb.position : rb.vel * dt;
+                bool moved = rb.moveTarget.HasValue;
+                rb.moveTarget = null;
+                if (step == Vector2.zero) continue;
+                // in steps short enough that nothing passes through a thin collider
+                int n = (int)Math.Ceiling(step.magnitude / 0.1f);
+                bool blockedX = false, blockedY = false;
+                for (int i = 0; i < n; i++)
+                {
+                    blockedX = blockedX || !tryMove(rb, new Vector2(step.x / n, 0), own, others, now);
+                    blockedY = blockedY || !tryMove(rb, new Vector2(0, step.y / n), own, others, now);
+                }
+                if (rb.drag > 0 && !moved) rb.vel *= 1f / (1f + rb.drag * dt);
             }
 
             var dynamic = all.Where(c => c.attachedRigidbody != null).ToList();
@@ -182,17 +191,21 @@ namespace UnityEngine
             touching = now;
         }
 
-        // a move into a solid collider is taken back; the two touch, as far as messages go
-        static void tryMove(Rigidbody2D rb, Vector2 delta, List<Collider2D> own, List<Collider2D> solid, HashSet<(Collider2D, Collider2D)> touched)
+        // a move into a solid collider is taken back; the two touch, as far as messages go.
+        // A body that already overlaps another body may still move away from it.
+        static bool tryMove(Rigidbody2D rb, Vector2 delta, List<Collider2D> own, List<Collider2D> solid, HashSet<(Collider2D, Collider2D)> touched)
         {
-            if (delta == Vector2.zero) return;
+            if (delta == Vector2.zero) return true;
             var t = rb.go.tr;
             var before = t.position;
+            var overlapping = own.SelectMany(c => solid.Where(s => s.attachedRigidbody != null && overlap(c, s)).Select(s => (c, s, (c.center - s.center).magnitude))).ToList();
             t.position = before + (Vector3)delta;
-            var hits = own.SelectMany(c => solid.Where(s => s.go != c.go && overlap(c, s)).Select(s => (c, s))).ToList();
-            if (hits.Count == 0) return;
+            var hits = own.SelectMany(c => solid.Where(s => s.go != c.go && overlap(c, s)).Select(s => (c, s))).Where(h => !overlapping.Any(o =>
+                o.c == h.c && o.s == h.s && (h.c.center - h.s.center).magnitude > o.Item3)).ToList();
+            if (hits.Count == 0) return true;
             t.position = before;
-            foreach (var hit in hits) touched.Add(hit);
+            foreach (var (c, s) in hits) touched.Add(s.attachedRigidbody != null && s.GetHashCode() < c.GetHashCode() ? (s, c) : (c, s));
+            return false;
         }
 
         static void contact(Collider2D a, Collider2D b, bool enter)

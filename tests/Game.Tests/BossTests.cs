@@ -75,6 +75,17 @@ public class BossTests
     }
 
     [Fact]
+    public void theMinibossComesUpToAHeroStandingStillWithoutPassingIntoHimAndKeepsShooting()
+    {
+        BossManager manager = opened("Miniboss");
+        Play.line("x1000");
+        Assert.InRange((manager.boss.transform.position - Play.hero.transform.position).magnitude, 0.8f, 1.5f);
+        int health = LevelInfo.Instance.getPlayerHealth();
+        Play.line("x500");
+        Assert.True(LevelInfo.Instance.getPlayerHealth() < health);
+    }
+
+    [Fact]
     public void theFinalFightNeedsBothBarsAndEndsWithTheUpgradeAndTheDialog()
     {
         FinalbossManager manager = (FinalbossManager)opened("Finalboss");

@@ -188,6 +188,41 @@ public class CombatTests
     }
 
     [Fact]
+    public void aBattleStaysInItsRoomBehindTheDoorsOfEveryOpeningUntilCleared()
+    {
+        Play.floor();
+        RoomManager room = Play.enterFirstRoom();
+        Door[] doors = room.GetComponentsInChildren<Door>();
+        Assert.True(doors.Length > room.GetComponentsInChildren<Corridor>().Length);
+        Assert.All(doors, d => Assert.True(d.GetComponent<BoxCollider2D>().enabled));
+        PlayerStats.Instance.GodEnabled = true;
+        Play.line("I");
+
+        // dualies dash about next to every door while the hero walks up and down: none gets out or into a wall
+        Transform battleGround = room.transform.Find("BattleGround");
+        foreach (Door door in doors)
+        {
+            Vector3 inward = (room.transform.position - door.transform.position).normalized;
+            GameObject dualie = Object.Instantiate(prefabs.First(p => p.GetComponent<DualieTrooper>() != null), door.transform.position + inward * 2.5f, Quaternion.identity);
+            dualie.transform.SetParent(battleGround);
+            dualie.GetComponent<Enemy>().gainAggro();
+        }
+        for (int i = 0; i < 15; i++) Play.line(i % 2 == 0 ? "W x50" : "S x50");
+        Vector3 half = room.transform.Find("Filter").localScale / 2 - Vector3.one * 0.6f;
+        Tilemap map = room.GetComponent<Tilemap>();
+        foreach (Enemy enemy in room.GetComponentsInChildren<Enemy>())
+        {
+            Vector3 d = enemy.transform.position - room.transform.position;
+            Assert.True(Mathf.Abs(d.x) < half.x && Mathf.Abs(d.y) < half.y, enemy.name + " left the room at " + enemy.transform.position);
+            Assert.StartsWith("floor", map.GetTile<Tile>(map.WorldToCell(enemy.transform.position)).name);
+        }
+
+        foreach (Enemy enemy in room.GetComponentsInChildren<Enemy>()) enemy.getHit(99, true);
+        Play.until(() => room.getState() == "IDLE");
+        Assert.All(doors, d => Assert.False(d.GetComponent<BoxCollider2D>().enabled));
+    }
+
+    [Fact]
     public void whileTheAlarmIsOnWavesOfEnemiesComeIntoTheRoom()
     {
         Play.floor();

@@ -77,7 +77,9 @@ public static class Combat
     {
         GameObject go = Host.Prefab(new GameObject(name));
         go.tag = "Object";
-        go.AddComponent<Rigidbody2D>();
+        Rigidbody2D body = go.AddComponent<Rigidbody2D>();
+        body.mass = 10; // held, it comes to rest at the pointer
+        body.drag = 10;  // let go, it soon stops
         go.AddComponent<BoxCollider2D>().size = new Vector2(0.8f, 0.8f);
         go.AddComponent<SpriteRenderer>().sprite = Art.Sprite();
         Object obj = go.AddComponent<Object>();

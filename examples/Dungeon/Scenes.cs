@@ -73,8 +73,8 @@ public static class Scenes
         levelInfo.blockEffectPrefab = textEffect("Block Text", "Block!");
         levelInfo.haloPrefab = Art.Effect("Halo");
         levelInfo.barrelSpawnFactor = 0.2f;
-        levelInfo.explBarrelSpawnFactor = 0.1f;
-        levelInfo.lightBarrelSpawnFactor = 0.1f;
+        levelInfo.explBarrelSpawnFactor = 0.3f;
+        levelInfo.lightBarrelSpawnFactor = 0.3f;
         levelInfo.enemySpawnFactor = 0.8f;
         levelInfo.enemySpread = 0.3f;
         levelInfo.enemyFireRate = 1f;
@@ -308,7 +308,7 @@ public static class Scenes
     // ---- a dungeon floor: RoomTemplates builds it from the room prefabs
     public static void dungeon()
     {
-        common();
+        common().transform.position = new Vector3(0.5f, 0.5f, 0); // the starting room's centre cell, on the openings' row
         LevelInfo levelInfo = GameObject.Find("LevelInfo").GetComponent<LevelInfo>();
         levelInfo.enemyPrefabs = Combat.enemyPrefabs();
         levelInfo.barrelPrefabs = Combat.barrelPrefabs();

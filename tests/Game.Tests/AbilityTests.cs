@@ -68,15 +68,22 @@ public class AbilityTests
     }
 
     [Fact]
-    public void holdDragsCratesTowardThePointerAndPowerPushThrowsThem()
+    public void holdBringsACrateToRestAtThePointerAndPowerPushThrowsIt()
     {
         Play.floor();
-        unlock(SkillTree.Skill.PowerPush);
         Object crate = Play.place<Object>(LevelInfo.Instance.barrelPrefabs[0], new Vector2(2.5f, 2.5f));
         Play.line("Mouse1 @2.5,2.5");
         Assert.True(force < 150);
-        Play.line("Mouse1 @-1.5,2.5 x20");
-        Assert.True(crate.transform.position.x < 2);
+        Play.line("Mouse1 @-1.2,2.2 x40");
+        Assert.InRange(((Vector2)crate.transform.position - new Vector2(-1.2f, 2.2f)).magnitude, 0, 0.2f);
+        // let go, it comes to rest
+        Play.line("x10");
+        Assert.InRange(((Vector2)crate.transform.position - new Vector2(-1.2f, 2.2f)).magnitude, 0, 0.2f);
+        Assert.InRange(crate.GetComponent<Rigidbody2D>().velocity.magnitude, 0, 0.1f);
+
+        unlock(SkillTree.Skill.PowerPush);
+        Play.line("Mouse1 @-1.2,2.2");
+        Play.line("Mouse1 x5");
         Play.line("x1");
         Assert.True(crate.GetComponent<Rigidbody2D>().velocity.magnitude > 0);
         Assert.True(Vector2.Dot(crate.GetComponent<Rigidbody2D>().velocity, crate.transform.position) > 0);

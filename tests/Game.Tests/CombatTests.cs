@@ -79,13 +79,40 @@ public class CombatTests
 
         // an enemy bullet hurts the hero unless dodged
         PlayerStats.Instance.speedBoost();
-        fire("EnemyBullet", new Vector2(2f, 0), 90);
+        fire("EnemyBullet", new Vector2(2f, 0.5f), 90);
         Play.line("x10");
         Assert.Equal(5, LevelInfo.Instance.getPlayerHealth());
         Assert.NotNull(GameObject.Find("Dodge Text(Clone)"));
         Play.line("x60");
-        fire("EnemyBullet", new Vector2(2f, 0), 90);
+        fire("EnemyBullet", new Vector2(2f, 0.5f), 90);
         Play.line("x10");
+        Assert.Equal(4, LevelInfo.Instance.getPlayerHealth());
+    }
+
+    [Fact]
+    public void roomsHoldExplosiveAndLightBarrelsAndAShotExplosiveBarrelHurtsWhatIsBesideIt()
+    {
+        Play.floor(13);
+        RoomManager first = Play.enterFirstRoom();
+        Object[] objects = first.GetComponentsInChildren<Object>();
+        Assert.Contains(objects, o => o.name.StartsWith("ExplBarrel"));
+        Assert.Contains(objects, o => o.GetComponentInChildren<UnityEngine.Experimental.Rendering.Universal.Light2D>(true) != null);
+
+        // in the starting room: a hurt trooper beside one barrel dies of its blast, the hero beside another is hit
+        GameObject explBarrel = first.GetComponentInChildren<BattleGround>().explBarrelPrefab;
+        Play.hero.GetComponent<PlayerController>().changePos(new Vector2(0.5f, 0.5f));
+        Enemy trooper = Play.place<Enemy>(prefabs[0], new Vector2(3.5f, 1.5f));
+        Play.line("x1");
+        trooper.immobilize(100);
+        trooper.getHit(2, true);
+        Play.place<Object>(explBarrel, new Vector2(3.5f, 0.5f));
+        Play.place<Object>(explBarrel, new Vector2(1.5f, 0.5f));
+        fire("PlayerBullet", new Vector2(5.5f, 0.5f), 90);
+        Play.line("x20");
+        Assert.Equal(10, PlayerStats.Instance.PlayerEssence);
+        Assert.Equal(5, LevelInfo.Instance.getPlayerHealth());
+        fire("PlayerBullet", new Vector2(1.5f, 2.5f), 180);
+        Play.line("x20");
         Assert.Equal(4, LevelInfo.Instance.getPlayerHealth());
     }
 

@@ -35,8 +35,7 @@ public static class Play
     // from the starting room's centre along its right corridor into the first room
     public static RoomManager enterFirstRoom()
     {
-        line("W x5");
-        line("D x115");
+        line("D x110");
         return RoomTemplates.Instance.rooms[1].GetComponent<RoomManager>();
     }
 

@@ -3,7 +3,8 @@
 //
 // A line holds words, in any order:  KEY ...  (held keys: W A S D F Q R B P X I Escape Alpha1 LeftControl BackQuote ...,
 // Mouse0 = left button, Mouse1 = right button)   @X,Y  (the pointer, in world units)   xN  (run N frames of 0.02 s; default 1).
-// Or a UI action, as Unity's event system would deliver it: "click NAME", "hover NAME", "leave NAME", "show NAME".
+// Or a UI action on what the screen shows, as Unity's event system would deliver it: "click NAME", "hover NAME", "leave NAME",
+// "slide NAME VALUE" (a slider moved to VALUE).
 using System;
 using System.Globalization;
 using System.Linq;
@@ -32,14 +33,19 @@ public static class Program
     public static string play(string line)
     {
         string[] words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
-        if (new[] { "click", "hover", "leave", "show" }.Contains(words[0]))
+        if (new[] { "click", "hover", "leave", "slide" }.Contains(words[0]))
         {
-            string name = string.Join(" ", words.Skip(1));
+            bool slide = words[0] == "slide";
+            string name = string.Join(" ", words.Skip(1).Take(words.Length - (slide ? 2 : 1)));
             GameObject target = find(name);
             if (target == null) return "no " + name + " on the screen";
             Host.Hold();
             SkillButton skill = target.GetComponent<SkillButton>();
-            if (words[0] == "show") target.SetActive(true);
+            if (slide)
+            {
+                if (!float.TryParse(words.Last(), NumberStyles.Float, CultureInfo.InvariantCulture, out float value)) return "no value to slide " + name + " to";
+                target.GetComponent<Slider>().value = value;
+            }
             else if (words[0] == "hover") skill?.onHover();
             else if (words[0] == "leave") skill?.onLeave();
             else if (skill != null) skill.onClick();
@@ -65,11 +71,11 @@ public static class Program
         return null;
     }
 
-    // a UI object by name, shown or not, under the canvas first
+    // a UI object showing on the screen, by name, under the canvas first
     static GameObject find(string name)
     {
         GameObject canvas = GameObject.Find("Canvas");
-        Transform found = canvas == null ? null : canvas.GetComponentsInChildren<Transform>(true).FirstOrDefault(t => t.name == name);
+        Transform found = canvas == null ? null : canvas.GetComponentsInChildren<Transform>().FirstOrDefault(t => t.name == name);
         return found != null ? found.gameObject : GameObject.Find(name);
     }
 
@@ -87,6 +93,8 @@ public static class Program
         GameObject hero = GameObject.Find("hero1");
         if (level != null)
             lines.Add($"time {text("Timer")} | {text("StatusBar")} | ammo {text("Ammo")} | health {level.getPlayerHealth()} | force {level.getForceBar():F0} | floor {level.getFloor()} | paused {level.getPaused()}");
+        GameObject music = GameObject.Find("Music");
+        if (music != null) lines.Add("music volume " + music.GetComponent<AudioSource>().volume.ToString("0.##", CultureInfo.InvariantCulture));
         if (hero != null) lines.Add("hero at " + (Vector2)hero.transform.position);
         GameObject canvas = GameObject.Find("Canvas");
         if (canvas != null)

@@ -43,6 +43,14 @@ public static class Scenes
         return t;
     }
 
+    // a button wired, as in the Inspector, to what it calls when clicked
+    public static Button button(string name, Transform parent, params Action[] onClick)
+    {
+        Button button = ui(name, parent).AddComponent<Button>();
+        foreach (Action call in onClick) button.onClick.AddListener(call);
+        return button;
+    }
+
     public static GameObject bulletPrefab(string name, string tag, GameObject hitEffect)
     {
         GameObject bullet = Host.Prefab(make(name, null, true, tag));
@@ -210,10 +218,18 @@ public static class Scenes
     {
         Transform canvas = ui("Canvas", null).transform;
 
+        // the pause menu's pages: the first with Resume and Options, the Options page with the volume and Back
+        // (wired to the LevelInfo and SoundManager kept from the first floor)
         GameObject pauseMenu = ui("PauseMenu", canvas, false);
-        pauseMenu.AddComponent<MenuNav>();
-        text("Main", pauseMenu.transform, true, "Paused");
-        text("Options", pauseMenu.transform, false, "Options");
+        MenuNav pauseNav = pauseMenu.AddComponent<MenuNav>();
+        GameObject main = text("Main", pauseMenu.transform, true, "Paused").gameObject;
+        GameObject options = text("Options", pauseMenu.transform, false, "Options").gameObject;
+        button("Resume", main.transform, () => LevelInfo.Instance.pauseGame());
+        button("Options", main.transform, () => main.SetActive(false), () => options.SetActive(true));
+        Slider volume = ui("Volume", options.transform).AddComponent<Slider>();
+        volume.value = 1;
+        volume.onValueChanged.AddListener(value => SoundManager.Instance.setVolume(value));
+        button("Back", options.transform, pauseNav.switchBack);
 
         skillTrees(canvas);
 
@@ -263,7 +279,7 @@ public static class Scenes
         manager.lockedColor = new Color(0.4f, 0.4f, 0.4f);
         text("Essence", managerObject.transform);
         manager.treeMenuObject = ui("TreeMenu", managerObject.transform);
-        ui("Exit", managerObject.transform).AddComponent<Button>().onClick.AddListener(manager.exitButton);
+        button("Exit", managerObject.transform, manager.exitButton);
         var trees = new (SkillTree.Tree tree, SkillTree.Skill[] skills)[]
         {
             (SkillTree.Tree.Resolve, new[] { SkillTree.Skill.Resolve, SkillTree.Skill.HealthI, SkillTree.Skill.HealthII, SkillTree.Skill.Retaliate, SkillTree.Skill.Sturdy,
@@ -278,6 +294,8 @@ public static class Scenes
         foreach (var (tree, skills) in trees)
         {
             GameObject treeObject = ui(tree + " Tree", managerObject.transform, false);
+            button(tree.ToString(), manager.treeMenuObject.transform, () => manager.treeMenuObject.SetActive(false), () => treeObject.SetActive(true));
+            button("Back", treeObject.transform, manager.openUI);
             SkillTree skillTree = treeObject.AddComponent<SkillTree>();
             skillTree.currTree = tree;
             Host.Set(skillTree, "treeCost", 10f);

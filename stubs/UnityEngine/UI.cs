@@ -18,6 +18,13 @@ namespace UnityEngine.Events
         public void AddListener(Action a) => listeners.Add(a);
         public void Invoke() { foreach (var a in listeners.ToArray()) a(); }
     }
+
+    public class UnityEvent<T0>
+    {
+        readonly List<Action<T0>> listeners = new List<Action<T0>>();
+        public void AddListener(Action<T0> a) => listeners.Add(a);
+        public void Invoke(T0 arg) { foreach (var a in listeners.ToArray()) a(arg); }
+    }
 }
 
 namespace UnityEngine.UI
@@ -30,8 +37,19 @@ namespace UnityEngine.UI
     {
         float current;
         public float minValue, maxValue = 1;
-        // the value stays within minValue..maxValue, as Unity's does
-        public float value { get => current; set => current = Mathf.Clamp(value, minValue, maxValue); }
+        [NonSerialized] public Events.UnityEvent<float> onValueChanged = new Events.UnityEvent<float>();
+        // the value stays within minValue..maxValue, as Unity's does; a change is told to onValueChanged
+        public float value
+        {
+            get => current;
+            set
+            {
+                float clamped = Mathf.Clamp(value, minValue, maxValue);
+                if (clamped == current) return;
+                current = clamped;
+                onValueChanged.Invoke(current);
+            }
+        }
     }
 
     [Serializable]

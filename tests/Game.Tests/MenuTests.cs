@@ -49,7 +49,8 @@ public class MenuTests
     {
         started();
         Play.line("B");
-        Play.line("show Power Tree");
+        Play.line("click Power");
+        Assert.Null(GameObject.Find("TreeMenu"));
         Play.line("hover CriticalStrikes");
         Assert.Equal("CriticalStrikes", Play.text("Title"));
         Assert.Equal("Unlocks CriticalStrikes", Play.text("Description"));
@@ -74,6 +75,12 @@ public class MenuTests
         Play.line("click FireRateI");
         Assert.Equal(0, PlayerStats.Instance.PlayerEssence);
         Assert.Equal(4f * 1.2f, LevelInfo.Instance.getPlayerFireRate());
+
+        Play.line("click Back");
+        Assert.NotNull(GameObject.Find("TreeMenu"));
+        Assert.Null(GameObject.Find("Power Tree"));
+        Play.line("click Exit");
+        Assert.False(LevelInfo.Instance.getPaused());
     }
 
     [Fact]
@@ -83,10 +90,12 @@ public class MenuTests
         Play.line("B");
         foreach (string tree in new[] { "Resolve", "Power", "Agility" })
         {
-            Play.line("show " + tree + " Tree");
+            Play.line("click " + tree);
             foreach (SkillButton button in GameObject.Find(tree + " Tree").GetComponentsInChildren<SkillButton>())
                 Assert.Equal(button.name == tree, button.GetComponent<Button>().interactable);
+            Play.line("click Back");
         }
+        Play.line("click Resolve");
         // essence short
         PlayerStats.Instance.PlayerEssence = 9;
         Play.line("click Resolve");
@@ -104,20 +113,39 @@ public class MenuTests
     }
 
     [Fact]
-    public void pauseStopsTimeShowsTheMenusFirstPageAndPausesTheMusic()
+    public void pauseStopsTimeAndMusicAndItsMenuResumesOrSetsTheVolumeOnItsOptionsPage()
     {
         started();
-        Play.line("show Options");
         Play.line("P");
         Assert.Equal(0f, Time.timeScale);
-        Assert.NotNull(GameObject.Find("Main"));
-        Assert.Null(GameObject.Find("Options"));
         Assert.False(music.isPlaying);
-        Play.line("x1");
+        Play.line("click Options");
+        Assert.Null(GameObject.Find("Main"));
+        // a new pause opens on the first page
         Play.line("Escape");
         Assert.Equal(1f, Time.timeScale);
         Assert.Null(GameObject.Find("PauseMenu"));
         Assert.True(music.isPlaying);
+        Play.line("P");
+        Assert.NotNull(GameObject.Find("Main"));
+        Assert.Null(GameObject.Find("PauseMenu/Options"));
+
+        Play.line("click Options");
+        Play.line("slide Volume 0.4");
+        Assert.Equal(0.4f, music.volume);
+        Play.line("slide Volume 7");
+        Assert.Equal(1f, music.volume);
+        Play.line("slide Volume 0.4");
+        Play.line("click Back");
+        Assert.NotNull(GameObject.Find("Main"));
+        Assert.Null(GameObject.Find("PauseMenu/Options"));
+        float time = LevelInfo.Instance.time;
+        Play.line("click Resume");
+        Play.line("x10");
+        Assert.Equal(1f, Time.timeScale);
+        Assert.True(LevelInfo.Instance.time > time);
+        Play.line("B");
+        Assert.Equal(0.1f, music.volume, 3);
     }
 
     [Fact]

@@ -156,12 +156,13 @@ namespace UnityEngine
         internal static void simulate(float dt)
         {
             var all = colliders();
+            var body = all.ToDictionary(c => c, c => c.attachedRigidbody); // each collider's body, looked up once a step
             var solid = all.Where(c => !c.isTrigger).ToList();
             var now = new HashSet<(Collider2D, Collider2D)>();
             foreach (var rb in Engine.sceneObjects().Where(g => g.activeInHierarchy).Select(g => g.GetComponent<Rigidbody2D>()).Where(r => r != null).ToList())
             {
-                var own = solid.Where(c => c.attachedRigidbody == rb).ToList();
-                var others = solid.Where(c => c.attachedRigidbody != rb).ToList();
+                var own = solid.Where(c => body[c] == rb).ToList();
+                var others = solid.Where(c => body[c] != rb).ToList();
                 // MovePosition's step is stopped by solid colliders as a velocity move is
                 Vector2 step = rb.moveTarget.HasValue ? rb.moveTarget.Value - rb.position : rb.vel * dt;
                 bool moved = rb.moveTarget.HasValue;
@@ -172,18 +173,17 @@ namespace UnityEngine
                 bool blockedX = false, blockedY = false;
                 for (int i = 0; i < n; i++)
                 {
-                    blockedX = blockedX || !tryMove(rb, new Vector2(step.x / n, 0), own, others, now);
-                    blockedY = blockedY || !tryMove(rb, new Vector2(0, step.y / n), own, others, now);
+                    blockedX = blockedX || !tryMove(rb, new Vector2(step.x / n, 0), own, others, body, now);
+                    blockedY = blockedY || !tryMove(rb, new Vector2(0, step.y / n), own, others, body, now);
                 }
                 if (rb.drag > 0 && !moved) rb.vel *= 1f / (1f + rb.drag * dt);
             }
 
-            var dynamic = all.Where(c => c.attachedRigidbody != null).ToList();
+            var dynamic = all.Where(c => body[c] != null).ToList();
             foreach (var a in dynamic)
                 foreach (var b in all)
                 {
-                    if (a == b || a.attachedRigidbody == b.attachedRigidbody) continue;
-                    if (b.attachedRigidbody != null && b.GetHashCode() < a.GetHashCode()) continue;
+                    if (a == b || body[a] == body[b] || pair(a, b, body) != (a, b)) continue;
                     if (overlap(a, b)) now.Add((a, b));
                 }
             foreach (var p in now) if (!touching.Contains(p)) contact(p.Item1, p.Item2, true);
@@ -193,20 +193,25 @@ namespace UnityEngine
 
         // a move into a solid collider is taken back; the two touch, as far as messages go.
         // A body that already overlaps another body may still move away from it.
-        static bool tryMove(Rigidbody2D rb, Vector2 delta, List<Collider2D> own, List<Collider2D> solid, HashSet<(Collider2D, Collider2D)> touched)
+        static bool tryMove(Rigidbody2D rb, Vector2 delta, List<Collider2D> own, List<Collider2D> solid, Dictionary<Collider2D, Rigidbody2D> body,
+            HashSet<(Collider2D, Collider2D)> touched)
         {
             if (delta == Vector2.zero) return true;
             var t = rb.go.tr;
             var before = t.position;
-            var overlapping = own.SelectMany(c => solid.Where(s => s.attachedRigidbody != null && overlap(c, s)).Select(s => (c, s, (c.center - s.center).magnitude))).ToList();
+            var overlapping = own.SelectMany(c => solid.Where(s => body[s] != null && overlap(c, s)).Select(s => (c, s, (c.center - s.center).magnitude))).ToList();
             t.position = before + (Vector3)delta;
             var hits = own.SelectMany(c => solid.Where(s => s.go != c.go && overlap(c, s)).Select(s => (c, s))).Where(h => !overlapping.Any(o =>
                 o.c == h.c && o.s == h.s && (h.c.center - h.s.center).magnitude > o.Item3)).ToList();
             if (hits.Count == 0) return true;
             t.position = before;
-            foreach (var (c, s) in hits) touched.Add(s.attachedRigidbody != null && s.GetHashCode() < c.GetHashCode() ? (s, c) : (c, s));
+            foreach (var (c, s) in hits) touched.Add(pair(c, s, body));
             return false;
         }
+
+        // a touching pair in one order only: a body's collider first, and of two bodies' colliders the one with the lower hash
+        static (Collider2D, Collider2D) pair(Collider2D a, Collider2D b, Dictionary<Collider2D, Rigidbody2D> body) =>
+            body[b] != null && b.GetHashCode() < a.GetHashCode() ? (b, a) : (a, b);
 
         static void contact(Collider2D a, Collider2D b, bool enter)
         {

@@ -75,9 +75,10 @@ public class BossTests
     }
 
     [Fact]
-    public void theMinibossComesUpToAHeroStandingStillWithoutPassingIntoHimAndKeepsShooting()
+    public void theMinibossComesUpToAHeroStandingStillAsideWithoutPassingIntoHimAndKeepsShootingAtHim()
     {
         BossManager manager = opened("Miniboss");
+        Play.line("A x40");
         Play.line("x1000");
         Assert.InRange((manager.boss.transform.position - Play.hero.transform.position).magnitude, 0.8f, 1.5f);
         int health = LevelInfo.Instance.getPlayerHealth();

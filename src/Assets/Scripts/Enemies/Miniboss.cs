@@ -18,6 +18,13 @@ public class Miniboss : Boss
         indSight = 1.5f;
     }
 
+    //Turns to the player before shooting and moving, as every trooper does in its own action
+    protected override void defaultAction(RaycastHit2D sight)
+    {
+        changeFaceDir(angle);
+        base.defaultAction(sight);
+    }
+
     protected override void changeAction(string newState)
     {
         state = newState;

@@ -168,7 +168,7 @@ namespace UnityEngine
                 bool moved = rb.moveTarget.HasValue;
                 rb.moveTarget = null;
                 if (step == Vector2.zero) continue;
-                // in steps short enough that nothing passes through a thin collider
+                // in steps short enough that nothing passes through a thin collider; an axis once blocked is not tried again this step
                 int n = (int)Math.Ceiling(step.magnitude / 0.1f);
                 bool blockedX = false, blockedY = false;
                 for (int i = 0; i < n; i++)

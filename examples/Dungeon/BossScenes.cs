@@ -45,7 +45,9 @@ public static class BossScenes
                     if (!floor.Contains(cell + new Vector3Int(x, y, 0))) map.SetTile(cell + new Vector3Int(x, y, 0), levelInfo.wallTile);
         }
         GameObject filter = Scenes.make("Filter", bossRoom.transform);
-        filter.AddComponent<SpriteRenderer>().color = new Color(0, 0, 0, 0.3f);
+        SpriteRenderer cover = filter.AddComponent<SpriteRenderer>();
+        cover.sprite = Art.Sprite();
+        cover.color = new Color(0, 0, 0, 0.3f);
         filter.transform.localScale = new Vector3(16, 14, 1);
         foreach (float x in new[] { -5f, 5f })
         {

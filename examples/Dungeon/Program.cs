@@ -60,7 +60,9 @@ public static class Program
             if (word.StartsWith("@"))
             {
                 string[] xy = word.Substring(1).Split(',');
-                Host.Point(new Vector2(float.Parse(xy[0], CultureInfo.InvariantCulture), float.Parse(xy[1], CultureInfo.InvariantCulture)));
+                if (xy.Length != 2 || !float.TryParse(xy[0], NumberStyles.Float, CultureInfo.InvariantCulture, out float x)
+                    || !float.TryParse(xy[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float y)) return "unknown word: " + word;
+                Host.Point(new Vector2(x, y));
             }
             else if (word.Length > 1 && word[0] == 'x' && int.TryParse(word.Substring(1), out int n)) frames = n;
             else if (Enum.TryParse(word, true, out KeyCode key)) keys.Add(key);

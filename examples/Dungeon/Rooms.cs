@@ -160,7 +160,9 @@ public static class Rooms
     {
         var f = child(parent, "Filter", localPosition);
         f.transform.localScale = scale;
-        f.AddComponent<SpriteRenderer>().color = new Color(0, 0, 0, 1);
+        SpriteRenderer cover = f.AddComponent<SpriteRenderer>();
+        cover.sprite = Art.Sprite();
+        cover.color = new Color(0, 0, 0, 1);
         var box = f.AddComponent<BoxCollider2D>();
         box.isTrigger = true;
         box.size = new Vector2(1, 1);

@@ -36,6 +36,7 @@ namespace UnityEngine
         public static bool GetKey(KeyCode k) => held.Contains(k);
         public static bool GetKeyDown(KeyCode k) => held.Contains(k) && !last.Contains(k);
         public static bool GetKeyUp(KeyCode k) => !held.Contains(k) && last.Contains(k);
+        public static bool GetMouseButton(int b) => GetKey(KeyCode.Mouse0 + b);
         public static bool GetMouseButtonDown(int b) => GetKeyDown(KeyCode.Mouse0 + b);
         public static bool GetMouseButtonUp(int b) => GetKeyUp(KeyCode.Mouse0 + b);
         // the virtual buttons of the default input settings: Fire1 is the left mouse button, Fire2 the right one

@@ -23,7 +23,7 @@ public class AbilityTests
         Assert.NotNull(GameObject.Find("Blink Ability/Cooldown"));
         Play.line("x52");
         Assert.False(controller.isVanished());
-        Assert.InRange(Play.hero.transform.position.x, 1.6f, 2f);
+        Assert.Equal(new Vector2(2, 0), (Vector2)Play.hero.transform.position);
         Assert.Equal(4, Play.field<int>(trooper, "health"));
         Assert.True(LevelInfo.Instance.isInvinc);
 
@@ -80,6 +80,12 @@ public class AbilityTests
         Play.line("x10");
         Assert.InRange(((Vector2)crate.transform.position - new Vector2(-1.2f, 2.2f)).magnitude, 0, 0.2f);
         Assert.InRange(crate.GetComponent<Rigidbody2D>().velocity.magnitude, 0, 0.1f);
+        // let go while unable to move, it is let go all the same: a new hold elsewhere leaves it
+        Play.line("Mouse1 @-1.2,2.2");
+        controller.immobilize(0.1f);
+        Play.line("x10");
+        Play.line("Mouse1 @2.5,-1.5 x40");
+        Assert.InRange(((Vector2)crate.transform.position - new Vector2(-1.2f, 2.2f)).magnitude, 0, 0.2f);
 
         unlock(SkillTree.Skill.PowerPush);
         Play.line("Mouse1 @-1.2,2.2");
@@ -139,6 +145,13 @@ public class AbilityTests
         LevelInfo.Instance.activateSense(2, 1);
         Assert.Equal(enemySpeed / 2, LevelInfo.Instance.getEnemySpeed());
         Assert.Equal(0.5f, SoundManager.Instance.Pitch);
+        Play.line("x100");
+        Assert.Equal(enemySpeed, LevelInfo.Instance.getEnemySpeed());
+        Assert.Equal(1f, SoundManager.Instance.Pitch);
+        // the exit is reached before it wears off: it wears off on the next floor
+        LevelInfo.Instance.activateSense(2, 1);
+        LevelInfo.Instance.nextFloor();
+        Play.until(() => LevelInfo.Instance.getFloor() == 2 && !LevelInfo.Instance.getPaused());
         Play.line("x100");
         Assert.Equal(enemySpeed, LevelInfo.Instance.getEnemySpeed());
         Assert.Equal(1f, SoundManager.Instance.Pitch);

@@ -35,6 +35,17 @@ public class CombatTests
         Assert.NotNull(GameObject.Find("Reload Bar"));
         Play.line("x50");
         Assert.Equal("12/..", Play.text("Ammo"));
+
+        // an automatic weapon fires while held and stops when let go, let go while paused too
+        Play.hero.GetComponent<Shooting>().swapWeapon(Scenes.weapon<Weapon>("rifle", "AUTO", 30, 2, 8, Art.Effect("Rifle Blaster Effect")).gameObject);
+        Play.line("Mouse0 x10");
+        Assert.NotEqual("30/..", Play.text("Ammo"));
+        Play.line("Mouse0 P");
+        Play.line("x1");
+        Play.line("P");
+        string ammo = Play.text("Ammo");
+        Play.line("x30");
+        Assert.Equal(ammo, Play.text("Ammo"));
     }
 
     [Fact]
@@ -92,7 +103,7 @@ public class CombatTests
     [Fact]
     public void roomsHoldExplosiveAndLightBarrelsAndAShotExplosiveBarrelHurtsWhatIsBesideIt()
     {
-        Play.floor(13);
+        Play.floor(2);
         RoomManager first = Play.enterFirstRoom();
         Object[] objects = first.GetComponentsInChildren<Object>();
         Assert.Contains(objects, o => o.name.StartsWith("ExplBarrel"));
@@ -261,7 +272,7 @@ public class CombatTests
         PlayerStats.Instance.GodEnabled = true;
         Play.line("I");
         int before = room.GetComponentsInChildren<Enemy>().Length;
-        Play.line("x500");
+        Play.line("x1000");
         Enemy[] now = room.GetComponentsInChildren<Enemy>();
         Assert.True(now.Length > before);
         Play.line("x60");

@@ -156,6 +156,7 @@ public class MenuTests
         Assert.Equal(0.5f, music.volume);
         SoundManager.Instance.playSound(SoundManager.Sound.laser);
         Assert.Equal(0.5f, GameObject.Find("Sound").GetComponent<AudioSource>().volume);
+        Assert.Equal(0f, GameObject.Find("Sound").GetComponent<AudioSource>().spatialBlend);
         SoundManager.Instance.setMusicVolume(0.2f);
         Assert.Equal(0.2f, music.volume);
     }

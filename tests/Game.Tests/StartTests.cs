@@ -49,6 +49,8 @@ public class StartTests
         Assert.Equal(hero / 2 + new Vector2(0.5f, 0.5f), (Vector2)GameObject.Find("CameraPos").transform.position);
         Play.line($"@{hero.x + 20},{hero.y}");
         Assert.Equal(hero + new Vector2(2, 0), (Vector2)GameObject.Find("CameraPos").transform.position);
+        Assert.Equal("unknown word: @1", Program.play("@1"));
+        Assert.Equal("unknown word: @a,1", Program.play("@a,1"));
     }
 
     [Fact]

@@ -135,7 +135,7 @@ public class BattleGround : MonoBehaviour
 
             GameObject enemyPrefab = enemyPrefabs[UnityEngine.Random.Range(0, enemyPrefabs.Length)];
             float enemyDifficulty = enemyPrefab.GetComponent<Enemy>().Difficulty;
-            if (enemyDifficulty + diffCounter <= maxDifficulty)
+            if (enemyDifficulty + diffCounter <= waveDifficulty)
             {
                 diffCounter += enemyDifficulty;
 
@@ -234,7 +234,8 @@ public class BattleGround : MonoBehaviour
         //indicate that enemy has spawned in
         yield return new WaitForSecondsRealtime(0.5f);
 
-
+        //killed while spawning in
+        if (enemyObject == null) yield break;
         enemy.GetComponent<Enemy>().gainAggro();
 
 
@@ -429,7 +430,7 @@ public class BattleGround : MonoBehaviour
                 }
                 else
                 {
-                    if (pos == player.position)
+                    if (map.WorldToCell(pos) == map.WorldToCell(player.position))
                     {
                         isValidPos = false;
                     }
@@ -496,7 +497,7 @@ public class BattleGround : MonoBehaviour
                 }
                 else
                 {
-                    if (pos == player.position)
+                    if (map.WorldToCell(pos) == map.WorldToCell(player.position))
                     {
                         isValidPos = false;
                     }

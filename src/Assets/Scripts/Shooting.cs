@@ -72,7 +72,8 @@ public class Shooting : MonoBehaviour
                 weapon.firing = true;
             }
 
-            if (Input.GetMouseButtonUp(0))
+            //released, also while paused or unable to move
+            if (!Input.GetMouseButton(0))
             {
                 weapon.firing = false;
             }

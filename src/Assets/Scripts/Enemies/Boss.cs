@@ -171,7 +171,7 @@ public abstract class Boss : Enemy
 
         if (amount > 0) {
             if (FinalbossManager.FinInstance != null && FinalbossManager.FinInstance.boss2 == gameObject) FinalbossManager.FinInstance.setEnemyHealth2(health);
-            else BossManager.Instance.setEnemyHealth(health);
+            else if (BossManager.Instance != null) BossManager.Instance.setEnemyHealth(health);
             if (byPlayer) {
                 nextPathUpdate = Time.time + 1 / pathUpdateSpeed;
                 path = Pathfinding.Instance.findVectorPath(transform.position, playerPos);

@@ -64,7 +64,7 @@ public class DualieTrooper : Miniboss
         Quaternion currRotate = new Quaternion();
         currRotate.eulerAngles = aimObject2.eulerAngles + new Vector3(0, 0, spread);
 
-        bulletPool.spawnFromPool("EnemyBullet", aimObject2.position, levelInfo.getEnemyBulletSpeed(), currRotate);
+        bulletPool.spawnFromPool("EnemyBullet", aimObject2.position, levelInfo.getEnemyBulletSpeed() * indBulletSpeed, currRotate);
 
         //Find effect angle
         GameObject effect = Instantiate(blasterEffectPrefab, aimObject2.position, aimObject2.rotation);

@@ -503,7 +503,7 @@ public class PlayerStats : MonoBehaviour
     {
         for (float i = 0; i < 0.7f; i += Time.deltaTime)
         {
-            baseSpeed = (int)Mathf.Lerp(origSpeed * 2, origSpeed, i/1f);
+            baseSpeed = (int)Mathf.Lerp(origSpeed * 2, origSpeed, i/0.7f);
             yield return null;
         }
 

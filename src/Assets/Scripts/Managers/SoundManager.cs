@@ -206,7 +206,7 @@ public class SoundManager : MonoBehaviour
         SoundAudioClip audioClip = getSAC(sound);
         audioSource.clip = audioClip.clip;
         audioSource.maxDistance = 100f;
-        audioSource.spatialBlend = 1f;
+        audioSource.spatialBlend = 0f;
         audioSource.rolloffMode = AudioRolloffMode.Linear;
         audioSource.dopplerLevel = 0f;
         audioSource.volume = volume * audioClip.indVolume;

@@ -87,7 +87,8 @@ public class Abilities : MonoBehaviour
             activateBlink();
         }
         if(!playerController.isMobile()){return;}
-        if (Input.GetButtonUp("Fire2"))
+        //released, also while paused or unable to move
+        if (!Input.GetButton("Fire2"))
         {
             if(PlayerStats.Instance.ForcePushEnabled){
                 for(int i = 0; i<dragging.Count; i++){
@@ -347,7 +348,7 @@ public class Abilities : MonoBehaviour
                 }
             }
             loopCount--;
-            posDest -= dest.normalized/3;
+            if(!checkPos){posDest -= dest.normalized/3;}
         }
         if(corridor && playerController.getIsFighting()){
             checkPos = false;

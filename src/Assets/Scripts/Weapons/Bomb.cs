@@ -11,8 +11,8 @@ public class Bomb : MonoBehaviour
 
     public List<GameObject> hitObjects;
 
-    // Start is called before the first frame update
-    void Start()
+    // OnEnable is called each time the pooled bullet is spawned
+    void OnEnable()
     {
         roll = UnityEngine.Random.value;
     }

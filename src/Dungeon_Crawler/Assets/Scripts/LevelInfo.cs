@@ -212,7 +212,8 @@ public class LevelInfo : MonoBehaviour
             bullet.GetComponent<Rigidbody2D>().velocity /= factor * playerEffect;
         }
 
-        StartCoroutine(deactivateSense(factor, playerEffect, time, origValues));
+        //run by the sound manager, so that loading the next floor (StopAllCoroutines) doesn't stop the restore
+        SoundManager.Instance.StartCoroutine(deactivateSense(factor, playerEffect, time, origValues));
     }
 
     protected IEnumerator deactivateSense(float factorFull, float playerEffect, float time, float[] origValues)

@@ -96,7 +96,7 @@ public class LightManager : MonoBehaviour
     public void deactivateAlarm()
     {
         AlarmStateActive = false;
-        lightComponent.color = new Color(1.000f, 1.000f, 1.000f);
+        lightComponent.color = this.DefaultColor;
         animator.Play("idle");
 
         // deactivate alarm text

@@ -17,6 +17,7 @@ public class TipText : MonoBehaviour
         text = GetComponent<Text>();
         text.text = tip;
         text.color = new Color(250,250,250,1);
+        StopAllCoroutines();
         StartCoroutine(fade(3));
     }
 

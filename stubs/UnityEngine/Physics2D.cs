@@ -192,22 +192,25 @@ namespace UnityEngine
         }
 
         // a move into a solid collider is taken back; the two touch, as far as messages go.
-        // A body that already overlaps another body may still move away from it.
+        // A body that already overlaps another collider, a wall included, may still move away from it.
         static bool tryMove(Rigidbody2D rb, Vector2 delta, List<Collider2D> own, List<Collider2D> solid, Dictionary<Collider2D, Rigidbody2D> body,
             HashSet<(Collider2D, Collider2D)> touched)
         {
             if (delta == Vector2.zero) return true;
             var t = rb.go.tr;
             var before = t.position;
-            var overlapping = own.SelectMany(c => solid.Where(s => body[s] != null && overlap(c, s)).Select(s => (c, s, (c.center - s.center).magnitude))).ToList();
+            var overlapping = own.SelectMany(c => solid.Where(s => overlap(c, s)).Select(s => (c, s, gap(c, s)))).ToList();
             t.position = before + (Vector3)delta;
             var hits = own.SelectMany(c => solid.Where(s => s.go != c.go && overlap(c, s)).Select(s => (c, s))).Where(h => !overlapping.Any(o =>
-                o.c == h.c && o.s == h.s && (h.c.center - h.s.center).magnitude > o.Item3)).ToList();
+                o.c == h.c && o.s == h.s && gap(h.c, h.s) > o.Item3)).ToList();
             if (hits.Count == 0) return true;
             t.position = before;
             foreach (var (c, s) in hits) touched.Add(pair(c, s, body));
             return false;
         }
+
+        // how far apart two overlapping colliders are: centre to centre, or from a wall's nearest cell
+        static float gap(Collider2D c, Collider2D s) => s is TilemapCollider2D t ? t.gap(c.center, c.half, c.isCircle) : (c.center - s.center).magnitude;
 
         // a touching pair in one order only: a body's collider first, and of two bodies' colliders the one with the lower hash
         static (Collider2D, Collider2D) pair(Collider2D a, Collider2D b, Dictionary<Collider2D, Rigidbody2D> body) =>

@@ -48,18 +48,23 @@ namespace UnityEngine.Tilemaps
         Tilemap map => go.GetComponent<Tilemap>();
         bool solid(Vector3Int cell) => map.tiles.TryGetValue(cell, out var t) && t is Tile tile && tile.colliderType != Tile.ColliderType.None;
 
-        internal bool overlaps(Vector2 c, Vector2 h, bool circle)
+        internal bool overlaps(Vector2 c, Vector2 h, bool circle) => map != null && overlapped(c, h, circle).Any();
+
+        // how far the shape's centre is from the nearest solid cell it overlaps; a move out of a wall makes it grow
+        internal float gap(Vector2 c, Vector2 h, bool circle) => overlapped(c, h, circle)
+            .Select(p => (new Vector2(Mathf.Clamp(c.x, p.x, p.x + 1), Mathf.Clamp(c.y, p.y, p.y + 1)) - c).magnitude).DefaultIfEmpty(float.MaxValue).Min();
+
+        // the lower left corners of the solid cells that the shape overlaps
+        IEnumerable<Vector2> overlapped(Vector2 c, Vector2 h, bool circle)
         {
-            var m = map; if (m == null) return false;
-            Vector3 o = m.transform.position;
+            Vector3 o = map.transform.position;
             int x0 = Mathf.FloorToInt(c.x - h.x - o.x), x1 = Mathf.FloorToInt(c.x + h.x - o.x);
             int y0 = Mathf.FloorToInt(c.y - h.y - o.y), y1 = Mathf.FloorToInt(c.y + h.y - o.y);
             for (int x = x0; x <= x1; x++)
                 for (int y = y0; y <= y1; y++)
                     if (solid(new Vector3Int(x, y, 0)) &&
                         (h == Vector2.zero || Physics2D.shapeOverlap(c, h, circle, new Vector2(o.x + x + 0.5f, o.y + y + 0.5f), new Vector2(0.5f, 0.5f), false)))
-                        return true;
-            return false;
+                        yield return new Vector2(o.x + x, o.y + y);
         }
 
         // walks the cells along the ray (grid traversal); distance to the first solid cell or -1

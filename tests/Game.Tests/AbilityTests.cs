@@ -35,6 +35,17 @@ public class AbilityTests
         Tilemap start = RoomTemplates.Instance.rooms[0].GetComponent<Tilemap>();
         Assert.Same(LevelInfo.Instance.getFloorTile(), start.GetTile(start.WorldToCell(Play.hero.transform.position)));
         Assert.True(Play.hero.transform.position.x > 4);
+
+        // beside a wall, closer than the hero's radius: a step into it is stopped, a step away is not
+        Play.line("x300");
+        controller.changePos(new Vector2(2.5f, 2.5f));
+        Play.line("F @4.9,2.5");
+        Play.line("x52");
+        Assert.Equal(new Vector2(4.9f, 2.5f), (Vector2)Play.hero.transform.position);
+        Play.line("D x20");
+        Assert.Equal(4.9f, Play.hero.transform.position.x);
+        Play.line("A x20");
+        Assert.True(Play.hero.transform.position.x < 4.5f);
     }
 
     [Fact]

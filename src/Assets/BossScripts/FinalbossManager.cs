@@ -5,10 +5,10 @@ using UnityEngine.UI;
 
 public class FinalbossManager : MinibossManager
 {
-    public static new FinalbossManager FinInstance;
+    public static FinalbossManager FinInstance;
     public Slider bossHealth2;
     public GameObject boss2;
-    public new GameObject bossWeapon2;
+    public GameObject bossWeapon2;
 
     private bool textScened;
 

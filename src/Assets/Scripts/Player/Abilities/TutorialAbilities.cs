@@ -16,7 +16,7 @@ public class TutorialAbilities : Abilities
         //ability icons and animators
         abilityIcons = GameObject.Find("Ability Icons");
         recallAbility = abilityIcons.transform.Find("Recall Ability").GetComponent<Animator>();
-        blinkAbility = abilityIcons.transform.Find("Blink Ability").GetComponent<Animator>(); ;
+        blinkAbility = abilityIcons.transform.Find("Blink Ability").GetComponent<Animator>();
         holdAbility = abilityIcons.transform.Find("Hold Ability").GetComponent<Animator>();
         weaponAbility = abilityIcons.transform.Find("Weapon Ability").GetComponent<Animator>();
         //cooldown animators
@@ -229,7 +229,7 @@ public class TutorialAbilities : Abilities
             pos = direction.normalized * maxBlinkDist + playerPos;
         }
         bool valid = false;
-        bool hitCorner = false;
+        bool hitCorridor = false;
         for (int i = maxBlinkDist * 3; !valid && i > 0; i--)
             //start with the full blink distance or where they clicked or whatever - search backwards until an appropriate tile is found 
         {
@@ -249,12 +249,12 @@ public class TutorialAbilities : Abilities
                 }
                 if (l.name.Substring(0, 3) == "Cor")
                 {
-                    hitCorner = true;
+                    hitCorridor = true;
                 }
             }
             pos -= direction.normalized / 3;
         }
-        if (hitCorner)
+        if (hitCorridor)
         {
             valid = false;
         }

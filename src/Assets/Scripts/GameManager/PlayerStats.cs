@@ -48,9 +48,9 @@ public class PlayerStats : MonoBehaviour
 
     private bool isUnlocked(Skill skill)
     {
-        foreach (Skill skill1 in unlockedSkills)
+        foreach (Skill unlockedSkill in unlockedSkills)
         {
-            if (skill1 == skill)
+            if (unlockedSkill == skill)
             {
                 return true;
             }
@@ -124,9 +124,6 @@ public class PlayerStats : MonoBehaviour
     public bool RetaliateEnabled
     {
         get => isUnlocked(Skill.Retaliate);
-        private set
-        {
-        }
     }
 
     public float SturdyChance
@@ -139,17 +136,11 @@ public class PlayerStats : MonoBehaviour
             }
             return 0.2f;
         }
-        private set
-        {
-        }
     }
 
     public bool KillShieldEnabled
     {
         get => isUnlocked(Skill.KillShield);
-        private set
-        {
-        }
     }
 
     public float LifestealChance
@@ -162,17 +153,11 @@ public class PlayerStats : MonoBehaviour
             }
             return 0.2f;
         }
-        private set
-        {
-        }
     }
 
     public bool GroundSlamEnabled
     {
         get => isUnlocked(Skill.Shockwave);
-        private set
-        {
-        }
     }
 
     public bool SecondChanceEnabled { get; set; }
@@ -220,9 +205,6 @@ public class PlayerStats : MonoBehaviour
             }
             return 1f;
         }
-        private set
-        {
-        }
     }
 
     public float CooldownReduction
@@ -238,9 +220,6 @@ public class PlayerStats : MonoBehaviour
                 return 0.66f;
             }
             return 1f;
-        }
-        private set
-        {
         }
     }
 
@@ -260,9 +239,6 @@ public class PlayerStats : MonoBehaviour
 
             return 0f;
         }
-        private set
-        {
-        }
     }
 
     public int EssenceGainMultiplier
@@ -275,17 +251,11 @@ public class PlayerStats : MonoBehaviour
             }
             return 2;
         }
-        private set
-        {
-        }
     }
 
     public bool KillRefreshEnabled
     {
         get => isUnlocked(Skill.KillRefresh);
-        private set
-        {
-        }
     }
 
     public int PlayerForce
@@ -312,9 +282,6 @@ public class PlayerStats : MonoBehaviour
             }
             return 1f;
         }
-        private set
-        {
-        }
     }
 
     public float FireRate
@@ -331,9 +298,6 @@ public class PlayerStats : MonoBehaviour
             }
             return 1f;
         }
-        private set
-        {
-        }
     }
 
     public float CriticalChance
@@ -342,16 +306,13 @@ public class PlayerStats : MonoBehaviour
         {
             if (isUnlocked(Skill.PrecisionMastery))
             {
-                return (1f);
+                return 1f;
             }
             if (isUnlocked(Skill.CriticalStrikes))
             {
                 return 0.25f;
             }
             return 0f;
-        }
-        private set
-        {
         }
     }
 
@@ -365,9 +326,6 @@ public class PlayerStats : MonoBehaviour
             }
 
             return 3f;
-        }
-        private set
-        {
         }
     }
 
@@ -385,9 +343,6 @@ public class PlayerStats : MonoBehaviour
             }
             return 1f;
         }
-        private set
-        {
-        }
     }
 
     public float Knockback
@@ -400,41 +355,26 @@ public class PlayerStats : MonoBehaviour
             }
             return 1f;
         }
-        private set
-        {
-        }
     }
 
     public bool PiercingEnabled
     {
         get => isUnlocked(Skill.PiercingShots);
-        private set
-        {
-        }
     }
 
     public bool OneKillEnabled
     {
         get => isUnlocked(Skill.OneKill);
-        private set
-        {
-        }
     }
 
     public bool OneShotEnabled
     {
         get => isUnlocked(Skill.OneShot);
-        private set
-        {
-        }
     }
 
     public bool ForcePushEnabled
     {
         get => isUnlocked(Skill.PowerPush);
-        private set
-        {
-        }
     }
 
     public float DoubleShotChance
@@ -447,25 +387,16 @@ public class PlayerStats : MonoBehaviour
             }
             return 0.2f;
         }
-        private set
-        {
-        }
     }
     
     public bool UltEnabled
     {
         get => isUnlocked(Skill.UltimateAbility);
-        private set
-        {
-        }
     }
 
     public bool PrecisionMasteryEnabled
     {
         get => isUnlocked(Skill.PrecisionMastery);
-        private set
-        {
-        }
     }
     
     public int UltCost { get => ForceCost * 8; }

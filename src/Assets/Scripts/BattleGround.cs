@@ -172,7 +172,7 @@ public class BattleGround : MonoBehaviour
                         {
                             isValidPos = false;
                         }
-                        string tileName = (tile).name;
+                        string tileName = tile.name;
                         if (tileName != floorTile.name && tileName.Substring(0, 5) != "floor") //on floor
                         {
                             isValidPos = false;
@@ -363,7 +363,7 @@ public class BattleGround : MonoBehaviour
                         {
                             isValidPos = false;
                         }
-                        string tileName = (tile).name;
+                        string tileName = tile.name;
                         if (tileName != floorTile.name && tileName.Substring(0, 5) != "floor") //on floor
                         {
                             isValidPos = false;
@@ -436,7 +436,7 @@ public class BattleGround : MonoBehaviour
                     }
 
                     pos += new Vector2(0.5f, 0.5f);
-                    string tileName = (tile).name;
+                    string tileName = tile.name;
                     if (tileName != floorTile.name && tileName.Substring(0, 5) != "floor")
                     {
                         isValidPos = false;
@@ -501,7 +501,7 @@ public class BattleGround : MonoBehaviour
                     {
                         isValidPos = false;
                     }
-                    string tileName = (tile).name;
+                    string tileName = tile.name;
                     if (tileName != floorTile.name && tileName.Substring(0, 5) != "floor")
                     {
                         isValidPos = false;
@@ -576,7 +576,7 @@ public class BattleGround : MonoBehaviour
             }
             else
             {
-                string tileName = (tile).name;
+                string tileName = tile.name;
                 if (tileName != floorTile.name && tileName.Substring(0, 5) != "floor")
                 {
                     isValidPos = false;

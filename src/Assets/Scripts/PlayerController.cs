@@ -236,8 +236,8 @@ public class PlayerController : MonoBehaviour
             SoundManager.Instance.playSound(SoundManager.Sound.step1, player.position);
         }
 
-        Vector2 mousePos2 = mousePos - player.position;
-        float angle = Mathf.Atan2(mousePos2.y, mousePos2.x) * Mathf.Rad2Deg - 90f;
+        Vector2 lookDir = mousePos - player.position;
+        float angle = Mathf.Atan2(lookDir.y, lookDir.x) * Mathf.Rad2Deg - 90f;
         if(Mathf.Abs(angle) < 90){
             aimObject.position = new Vector3(aimObject.position.x, aimObject.position.y, 1f);
         }else{
@@ -254,20 +254,20 @@ public class PlayerController : MonoBehaviour
     }
 
     void changeFaceDir(float angle){
-        float sign = 3;
+        float faceDir = 3;
         if(angle > 30){
-            sign = 0.5f;
+            faceDir = 0.5f;
         }else if (Mathf.Abs(angle) <= 30){
-            sign = 1;
+            faceDir = 1;
         }else if(angle > -90){
-            sign = 1.5f;
+            faceDir = 1.5f;
         }else if(angle > -150){
-            sign = 2;
+            faceDir = 2;
         }else if(angle > -210){
-            sign = 3;
+            faceDir = 3;
         }else{
-            sign = 0;
+            faceDir = 0;
         }
-        animator.SetFloat("faceDir", sign);
+        animator.SetFloat("faceDir", faceDir);
     }
 }

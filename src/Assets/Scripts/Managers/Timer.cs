@@ -19,7 +19,7 @@ public class Timer : MonoBehaviour
         time = LevelInfo.Instance.time;
         int minutes = (int)(time / 60);
         int seconds = (int)(time - minutes * 60);
-        int microSeconds = (int)((time - minutes * 60 - seconds) * 60);
-        text.text = minutes.ToString("00") + ":" + seconds.ToString("00") + ":" + microSeconds.ToString("00");
+        int sixtieths = (int)((time - minutes * 60 - seconds) * 60);
+        text.text = minutes.ToString("00") + ":" + seconds.ToString("00") + ":" + sixtieths.ToString("00");
     }
 }
